@@ -1,0 +1,3 @@
+public delegate void LevelClearedDelegate();
+public delegate void GamePausedDelegate();
+public delegate void TimedOutDelegate();

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class InGameDropDownPopup : DropDownDialog
+{
+	public GameObject rootStoryInfo;
+	public UILabel[] requirements;
+}

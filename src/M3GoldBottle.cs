@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class M3GoldBottle : TileData
+{
+	public TileData baseTile;
+}

@@ -1,0 +1,25 @@
+using UnityEngine;
+
+public class MoreGamesInfo : MonoBehaviour
+{
+	public MoreGamesInfoEntry[] gamesInfo;
+	public string baseURL = "http://www.games.example/redeem/";
+
+	// Use this for initialization
+	void Start()
+	{
+		int num = gamesInfo.Length;
+		for (int loop = 0; loop < num; loop++)
+			gamesInfo[loop].BeginDownload(baseURL, loop+1);
+	}
+
+	public void Show()
+	{
+		GetComponent<Animation>().Play("MoreGames_in");
+	}
+	
+	void OnOk()
+	{
+		GetComponent<Animation>().Play("MoreGames_out");
+	}
+}

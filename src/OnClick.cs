@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class OnClick : MonoBehaviour
+{
+	public string levelName;
+	
+	void Awake()
+	{	
+	}
+	
+	void Update ()
+	{
+	}
+}
