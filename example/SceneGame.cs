@@ -1,0 +1,9 @@
+// The board's part of the scene (see Scene.cs).
+using UnityEngine;
+
+public partial class Scene
+{
+    void BuildGame()
+    {
+    }
+}

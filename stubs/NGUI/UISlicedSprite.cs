@@ -1,0 +1,4 @@
+// Stands in for NGUI's UISlicedSprite: a sprite drawn in nine slices so it can stretch.
+public class UISlicedSprite : UISprite
+{
+}
