@@ -168,7 +168,7 @@ public class FlurryManager : MonoBehaviour
 	/// <param name="fullscreen">If set to <c>true</c> show a fullscreen ad.</param>
 	/// <param name="xPos">X position.</param>
 	/// <param name="yPos">Y position.</param>
-	public static bool ShowFlurryAd(bool fullscreen, int xPos, int yPos)
+	public static bool ShowFlurryAd(bool fullscreen, int xPos = 0, int yPos = 0)
 	{
 		if (!_initialized)
 		{

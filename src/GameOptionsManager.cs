@@ -158,6 +158,13 @@ public class GameOptionsManager : MonoBehaviour
 	
     void ProcessAndShowAchievements (bool success)
 	{
+		PlayerPrefsX.SetBool("EnabledGameCenter", success, false);
+		
+		if (success && _bShowAchievements)
+		{
+			Social.ShowAchievementsUI();
+			_bShowAchievements = false;
+		}
 	}
 	
 	private void OnClickHelpCB()

@@ -37,7 +37,7 @@ public class M3BonusTile : M3BackTile
 			}
 			else
 			{
-				AwardBonusArgs.GiveBonus(this, bonusAmounts[m_nextBonus], 0, 0);
+				AwardBonusArgs.GiveBonus(this, bonusAmounts[m_nextBonus], 0, 0, null);
 			}
             m_nextBonus = (m_nextBonus + 1) % bonusAmounts.Length;
         }

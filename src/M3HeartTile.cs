@@ -7,7 +7,7 @@ public class M3HeartTile : M3BackTile
 {
     public override void ProcessAllMarked(Match3 match3)
     {
-        AwardHeartArgs.GiveHeart(this);
+        AwardHeartArgs.GiveHeart(this, 1, 0f);
 		AddPatienceArgs.GivePatience(this, 8);
     }
 }

@@ -6,6 +6,7 @@ public abstract class M3Pet : MonoBehaviour, MouseLikeObject
 {
 	public enum PetType
 	{
+		Invalid     = -1,  // no pet
 		Dragon      = 0,
 		BlackCat    = 1,
 		Mouse       = 2,

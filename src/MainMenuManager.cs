@@ -6,6 +6,7 @@ using System.Collections.Generic;
 public class MainMenuManager : MonoBehaviour
 {
     private const String _GameCenterLeaderboard = "globalworkshop";
+    public const int MAINMENU_WINDOW = 0, STORE_WINDOW = 1;  // states of the store's StateMachine
 
     public GameObject goAnnie;
 
@@ -698,6 +699,12 @@ public class MainMenuManager : MonoBehaviour
 
     void HandleBackButton()
     {
+        if (Match3Root.active && match3.GridExists())
+        {
+            match3.EndGame(false);  // leaving a game in progress saves it for Continue
+            return;
+        }
+
         if (goStoreManager.GetComponent<StoreManager>().IsStoreVisible())
         {
             goStoreManager.GetComponent<StoreManager>().StoreButtonPressed();

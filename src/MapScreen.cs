@@ -63,7 +63,7 @@ public class MapScreen : MonoBehaviour
 		public PerStar			ThreeStar;
 
 		public Award			award;
-		public bool SpecialItem { get { return award.pet > M3Pet.PetType.Invalid || award.tile > TileData.TileType.PowerGem; } }
+		public bool SpecialItem { get { return award.pet > M3Pet.PetType.Invalid || award.tile > TileData.TileType.FireCrystal; } }
 		
 		public string			LevelDescriptionKey;
 	}

@@ -912,13 +912,13 @@ public class Match3 : MonoBehaviour, MouseLikeObject
     {
         Dictionary<string, string> flurryParams = new Dictionary<string, string>();
         flurryParams.Add("Heart Used", prefHelper.storeActiveTiles[(int)TileData.TileType.Heart].ToString());
-        flurryParams.Add("Silver Heart Used", prefHelper.storeActiveTiles[(int)TileData.TileType.SilverHeart].ToString());
-        flurryParams.Add("Gold Heart Used", prefHelper.storeActiveTiles[(int)TileData.TileType.GoldHeart].ToString());
+        flurryParams.Add("Silver Heart Used", prefHelper.storeActiveTiles[(int)TileData.TileType.HeartSilver].ToString());
+        flurryParams.Add("Gold Heart Used", prefHelper.storeActiveTiles[(int)TileData.TileType.HeartGold].ToString());
         flurryParams.Add("Snowflake Used", prefHelper.storeActiveTiles[(int)TileData.TileType.Snowflake].ToString());
         flurryParams.Add("Candy Used", prefHelper.storeActiveTiles[(int)TileData.TileType.Candy].ToString());
         flurryParams.Add("Star Used", prefHelper.storeActiveTiles[(int)TileData.TileType.Star].ToString());
-        flurryParams.Add("X2 Used", prefHelper.storeActiveTiles[(int)TileData.TileType.SuperTile2x].ToString());
-        flurryParams.Add("X3 Used", prefHelper.storeActiveTiles[(int)TileData.TileType.SuperTile3x].ToString());
+        flurryParams.Add("X2 Used", prefHelper.storeActiveTiles[(int)TileData.TileType.X2].ToString());
+        flurryParams.Add("X3 Used", prefHelper.storeActiveTiles[(int)TileData.TileType.X3].ToString());
         FlurryManager.ReportEvent("Game Over (Special Tiles Used)", flurryParams);
     }
 

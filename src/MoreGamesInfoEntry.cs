@@ -59,6 +59,7 @@ public class MoreGamesInfoEntry : MonoBehaviour
 	{
 		if (clickURL != null)
 		{
+			Application.OpenURL(clickURL.TrimEnd('\0'));	// LoadText leaves the rest of its 512 chars as '\0'
 		}
 	}
 }

@@ -10,5 +10,10 @@ public class OnClick : MonoBehaviour
 	
 	void Update ()
 	{
+		if (Input.GetMouseButtonDown(0) || (Input.touchCount > 0 && Input.GetTouch(0).phase == TouchPhase.Began))
+		{
+			enabled = false;
+			Application.LoadLevel(levelName);
+		}
 	}
 }

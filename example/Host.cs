@@ -1,0 +1,252 @@
+// The host's part of Unity: it runs the player loop at a fixed frame time and turns a player's typed
+// commands into what the engine would deliver (taps on buttons, drags on the board, keys, the
+// on-screen keyboard), and prints what the screen would show.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+public class Host
+{
+    public const string Help =
+        "commands:\n" +
+        "  press NAME          tap the active button (or object) named NAME\n" +
+        "  swap ROW COL DIR    drag a board cell to its neighbour: up, down, left or right\n" +
+        "  tap ROW COL         tap a board cell (special tiles)\n" +
+        "  pet ROW COL         drag the pet onto a board cell\n" +
+        "  heart               drag the full heart meter up\n" +
+        "  deliver N           drag customer N's finished order up (N = 1..3)\n" +
+        "  stir                drag in circles on a locked board\n" +
+        "  shake               shake the phone\n" +
+        "  type TEXT           type TEXT on the on-screen keyboard and press Done\n" +
+        "  key escape          press the phone's back key\n" +
+        "  slide NAME VALUE    move the slider NAME to VALUE (0..1)\n" +
+        "  wait SECONDS        let the game run\n" +
+        "  show                print the screen\n" +
+        "  quit";
+
+    public Scene scene;
+    public float frameTime = 1f / 30f;
+
+    public Host(Scene scene)
+    {
+        this.scene = scene;
+    }
+
+    public void Wait(float seconds)
+    {
+        Engine.Run(seconds, frameTime);
+    }
+
+    /// Runs one command line; returns what it prints.
+    public string Execute(string line)
+    {
+        string[] words = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length == 0)
+            return "";
+        string[] args = words.Length > 1 ? words[1].Split(' ', StringSplitOptions.RemoveEmptyEntries) : new string[0];
+        switch (words[0].ToLowerInvariant())
+        {
+            case "press": Press(words[1]); break;
+            case "swap": Swap(Int(args[0]), Int(args[1]), args[2]); break;
+            case "tap": TapCell(Int(args[0]), Int(args[1])); break;
+            case "pet": DragPet(Int(args[0]), Int(args[1])); break;
+            case "heart": DragHeartMeter(); break;
+            case "deliver": Deliver(Int(args[0])); break;
+            case "stir": Stir(); break;
+            case "shake": Shake(); break;
+            case "type": Type(words.Length > 1 ? words[1] : ""); break;
+            case "key": PressKey(args[0]); break;
+            case "slide": Slide(args[0], float.Parse(args[1], CultureInfo.InvariantCulture)); break;
+            case "wait": Wait(float.Parse(args[0], CultureInfo.InvariantCulture)); break;
+            case "show": return Show();
+            case "help": return Help;
+            default: return "unknown command: " + words[0] + "\n" + Help;
+        }
+        return "";
+    }
+
+    static int Int(string s)
+    {
+        return int.Parse(s, CultureInfo.InvariantCulture);
+    }
+
+    /// Taps the active object named (or at the path) NAME, as NGUI's camera sends OnClick.
+    public void Press(string name)
+    {
+        GameObject go = GameObject.Find(name);
+        if (go == null)
+            throw new ArgumentException("no active object named " + name);
+        go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+        Wait(frameTime);
+    }
+
+    public void Slide(string name, float value)
+    {
+        GameObject go = GameObject.Find(name);
+        if (go == null || go.GetComponent<UISlider>() == null)
+            throw new ArgumentException("no active slider named " + name);
+        go.GetComponent<UISlider>().sliderValue = value;
+        Wait(frameTime);
+    }
+
+    public void Type(string text)
+    {
+        if (TouchScreenKeyboard.Current == null || !TouchScreenKeyboard.Current.active)
+            throw new InvalidOperationException("the on-screen keyboard is not open");
+        TouchScreenKeyboard.Current.Finish(text);
+        Wait(frameTime * 2);
+    }
+
+    public void PressKey(string key)
+    {
+        Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), key, true));
+        Wait(frameTime * 2);
+    }
+
+    Vector3 Screen(Vector3 world)
+    {
+        return scene.camera.WorldToScreenPoint(world);
+    }
+
+    /// A drag with the mouse on an object that has MouseLike: down at from, a few moves, up at to.
+    public void Drag(GameObject target, Vector3 from, Vector3 to, int steps = 6)
+    {
+        Input.mousePosition = Screen(from);
+        target.SendMessage("OnMouseDown", SendMessageOptions.DontRequireReceiver);
+        Wait(frameTime);
+        for (int i = 1; i <= steps; i++)
+        {
+            Input.mousePosition = Screen(Vector3.Lerp(from, to, (float)i / steps));
+            Wait(frameTime);
+        }
+        target.SendMessage("OnMouseUp", SendMessageOptions.DontRequireReceiver);
+        Wait(frameTime);
+    }
+
+    public Vector3 Cell(int row, int col)
+    {
+        GridSpace space = scene.match3.GetGridSpace(row, col);
+        if (space == null)
+            throw new ArgumentException("no board cell " + row + " " + col);
+        return space.Position;
+    }
+
+    public void Swap(int row, int col, string direction)
+    {
+        int r = row, c = col;
+        switch (direction.ToLowerInvariant())
+        {
+            case "up": r--; break;
+            case "down": r++; break;
+            case "left": c--; break;
+            case "right": c++; break;
+            default: throw new ArgumentException("direction is up, down, left or right");
+        }
+        Drag(scene.match3.gameObject, Cell(row, col), Cell(r, c));
+    }
+
+    public void TapCell(int row, int col)
+    {
+        Drag(scene.match3.gameObject, Cell(row, col), Cell(row, col), 1);
+    }
+
+    public void DragPet(int row, int col)
+    {
+        M3Pet pet = scene.match3.currPet;
+        Drag(pet.gameObject, pet.transform.position, Cell(row, col));
+    }
+
+    public void DragHeartMeter()
+    {
+        GameObject meter = scene.match3.heartMeter.gameObject;
+        Drag(meter, meter.transform.position, meter.transform.position + new Vector3(0, 200, 0));
+    }
+
+    public void Deliver(int customer)
+    {
+        GameObject item = scene.match3.customers[customer - 1].fullEffect.gameObject;
+        Drag(item, item.transform.position, item.transform.position + new Vector3(0, 200, 0));
+    }
+
+    /// Circles over the board's centre, as a player stirs a locked cauldron.
+    public void Stir()
+    {
+        Vector3 centre = (Cell(0, 0) + Cell(scene.match3.rows - 1, scene.match3.cols - 1)) / 2;
+        float radius = (Cell(0, 1) - Cell(0, 0)).magnitude * 2;
+        Input.mousePosition = Screen(centre + new Vector3(radius, 0, 0));
+        scene.match3.SendMessage("OnMouseDown", SendMessageOptions.DontRequireReceiver);
+        for (int i = 1; i <= 96; i++)
+        {
+            float a = i * Mathf.PI / 8;
+            Input.mousePosition = Screen(centre + new Vector3(Mathf.Cos(a) * radius, Mathf.Sin(a) * radius, 0));
+            Wait(frameTime);
+        }
+        scene.match3.SendMessage("OnMouseUp", SendMessageOptions.DontRequireReceiver);
+        Wait(frameTime);
+    }
+
+    /// Shakes the phone left and right, up and down for a second.
+    public void Shake()
+    {
+        for (int i = 0; i < 30; i++)
+        {
+            float s = i % 2 == 0 ? 1.5f : -1.5f;
+            Input.acceleration = new Vector3(s, -s, s);
+            Wait(frameTime);
+        }
+        Input.acceleration = Vector3.zero;
+        Wait(frameTime);
+    }
+
+    /// What the screen shows: the active labels, the message popup, the board and the customers, and
+    /// what the stand-ins were asked.
+    public string Show()
+    {
+        StringBuilder sb = new StringBuilder();
+        foreach (UILabel label in (UILabel[])Object.FindObjectsOfType(typeof(UILabel)))
+        {
+            if (label.enabled && !string.IsNullOrEmpty(label.text))
+                sb.Append("[").Append(label.name).Append("] ").Append(label.text.Replace("\n", " / ")).Append('\n');
+        }
+        if (scene.match3.gameObject.active && scene.match3.GetGridSpace(0, 0) != null)
+        {
+            sb.Append("board:\n");
+            for (int r = 0; r < scene.match3.rows; r++)
+            {
+                for (int c = 0; c < scene.match3.cols; c++)
+                {
+                    GridSpace space = scene.match3.GetGridSpace(r, c);
+                    string tile = space.TileType != null ? space.TileType.type.ToString() : "-";
+                    sb.Append(tile.PadRight(18)).Append(space.IsMarked ? "* " : "  ");
+                }
+                sb.Append('\n');
+            }
+            for (int i = 0; i < scene.match3.customers.Length; i++)
+            {
+                M3Customer customer = scene.match3.customers[i];
+                if (!customer.gameObject.active || customer.selected == null)
+                    continue;
+                sb.Append("customer ").Append(i + 1).Append(": ").Append(customer.selected.type).Append(' ')
+                    .Append(customer.collectedTiles).Append('/').Append(customer.tilesToCollect)
+                    .Append(" patience ").Append(customer.patience.ToString("0.0", CultureInfo.InvariantCulture))
+                    .Append(customer.ready ? " READY" : "").Append('\n');
+            }
+        }
+        Append(sb, "opened", Application.OpenedURLs);
+        Append(sb, "flurry", FlurryAgent.Calls);
+        Append(sb, "billing", IABAndroid.Calls);
+        Append(sb, "tapjoy", TapjoyAndroid.Calls);
+        Append(sb, "openfeint", OpenFeintController.Calls);
+        return sb.ToString();
+    }
+
+    static void Append(StringBuilder sb, string what, List<string> calls)
+    {
+        if (calls.Count > 0)
+            sb.Append(what).Append(": ").Append(string.Join(", ", calls.Skip(Math.Max(0, calls.Count - 8)))).Append('\n');
+    }
+}
