@@ -27,6 +27,7 @@ public partial class Scene
 
     public Camera camera;
     public GameObject sceneRoot;
+    public GameObject menuObject;
     public MainMenuManager menu;
     public Match3 match3;
     public PrefHelper prefHelper;
@@ -40,6 +41,8 @@ public partial class Scene
         Scene scene = new Scene();
         scene.BuildCore();
         scene.BuildGame();
+        // Added after the board's scripts, so that they start before the menu hides the board.
+        scene.menu = scene.Add<MainMenuManager>(scene.menuObject);
         scene.BuildMenu();
         scene.FillAll();
         Engine.LoadScene();
@@ -55,7 +58,7 @@ public partial class Scene
         camera = Add<Camera>(cam);
         camera.orthographicSize = 400f;
         prefHelper = Add<PrefHelper>(Obj("PrefHelper", sceneRoot));
-        menu = Add<MainMenuManager>(Obj("MainMenuManager", sceneRoot));
+        menuObject = Obj("MainMenuManager", sceneRoot);
         match3 = Add<Match3>(Obj("Match3", sceneRoot));
     }
 

@@ -48,6 +48,7 @@ namespace UnityEngine
             s_behaviours.Clear();
             s_invokes.Clear();
             s_destroys.Clear();
+            Errors.Clear();
             Time.Reset();
             Input.Reset();
             Loading = true;
@@ -222,6 +223,15 @@ namespace UnityEngine
             return found;
         }
 
+        /// What the scripts threw: as in Unity, an exception is logged and the frame goes on.
+        public static List<Exception> Errors = new List<Exception>();
+
+        internal static void Fail(Exception e)
+        {
+            Errors.Add(e);
+            Debug.LogError(e);
+        }
+
         /// Calls a method of a behaviour by name, with no argument or the one given. Null when it has none.
         public static object Call(MonoBehaviour target, string method, object value)
         {
@@ -234,8 +244,8 @@ namespace UnityEngine
             }
             catch (TargetInvocationException e)
             {
-                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
-                throw;
+                Fail(e.InnerException);
+                return null;
             }
         }
 

@@ -474,7 +474,17 @@ namespace UnityEngine
         {
             if (m_finished)
                 return;
-            if (!m_routine.MoveNext())
+            bool more;
+            try
+            {
+                more = m_routine.MoveNext();
+            }
+            catch (Exception e)
+            {
+                Engine.Fail(e);
+                more = false;
+            }
+            if (!more)
             {
                 m_finished = true;
                 m_owner.m_coroutines.Remove(this);
