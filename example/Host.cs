@@ -74,13 +74,17 @@ public class Host
         return int.Parse(s, CultureInfo.InvariantCulture);
     }
 
-    /// Taps the active object named (or at the path) NAME, as NGUI's camera sends OnClick.
+    /// Taps the active object named (or at the path) NAME, as NGUI's camera does: OnPress(true),
+    /// OnPress(false), then OnClick.
     public void Press(string name)
     {
         GameObject go = GameObject.Find(name);
         if (go == null)
             throw new ArgumentException("no active object named " + name);
-        go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+        go.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+        go.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+        if (go.active)
+            go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
         Wait(frameTime);
     }
 
@@ -209,7 +213,7 @@ public class Host
         StringBuilder sb = new StringBuilder();
         foreach (UILabel label in (UILabel[])Object.FindObjectsOfType(typeof(UILabel)))
         {
-            if (label.enabled && !string.IsNullOrEmpty(label.text))
+            if (label.enabled && !string.IsNullOrEmpty(label.text) && OnScreen(label.transform))
                 sb.Append("[").Append(label.name).Append("] ").Append(label.text.Replace("\n", " / ")).Append('\n');
         }
         if (scene.match3.gameObject.active && scene.match3.GetGridSpace(0, 0) != null)
@@ -242,6 +246,21 @@ public class Host
         Append(sb, "tapjoy", TapjoyAndroid.Calls);
         Append(sb, "openfeint", OpenFeintController.Calls);
         return sb.ToString();
+    }
+
+    /// In the camera's view, and not under a panel that is switched off (NGUI draws nothing of it).
+    bool OnScreen(Transform t)
+    {
+        Vector3 p = scene.camera.WorldToScreenPoint(t.position);
+        if (p.x < 0 || p.x > UnityEngine.Screen.width || p.y < 0 || p.y > UnityEngine.Screen.height)
+            return false;
+        for (; t != null; t = t.parent)
+        {
+            UIPanel panel = t.GetComponent<UIPanel>();
+            if (panel != null && !panel.enabled)
+                return false;
+        }
+        return true;
     }
 
     static void Append(StringBuilder sb, string what, List<string> calls)

@@ -30,10 +30,10 @@ public static class Program
         GiftServer gift = new GiftServer(GiftSecret, GiftIV, GiftCodes);
         PromoServer promo = new PromoServer();
         Dictionary<string, byte[]> pages = new Dictionary<string, byte[]>();
-        for (int i = 0; i < 3; i++)
+        for (int i = 1; i <= 3; i++)
         {
             pages["/redeem/item" + i + ".png"] = BlankPng(96, 96);
-            pages["/redeem/item" + i + ".txt"] = Encoding.UTF8.GetBytes("{url:http://www.games.example/game" + i + "}Another game of ours, number " + (i + 1));
+            pages["/redeem/item" + i + ".txt"] = Encoding.UTF8.GetBytes("{url:http://www.games.example/game" + i + "}Another game of ours, number " + i);
         }
         FileServer games = new FileServer(pages);
         s_servers.AddRange(new LocalServer[] { gift, promo, games });

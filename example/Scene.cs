@@ -67,7 +67,10 @@ public partial class Scene
     {
         GameObject go = new GameObject(name);
         if (parent != null)
+        {
             go.transform.parent = parent.transform;
+            go.transform.localPosition = Vector3.zero;
+        }
         Animation anim = go.AddComponent<Animation>();
         foreach (string clip in Clips)
             anim.AddClip(new AnimationClip { name = clip, length = ClipLength }, clip);
@@ -75,6 +78,15 @@ public partial class Scene
             go.AddComponent(t);
         m_objects.Add(go);
         return go;
+    }
+
+    public const float OffScreen = 2000f;
+
+    /// The object's clips slide it into view (where it stands now) and out of view again.
+    public static void Slides(GameObject go, string inClip, string outClip)
+    {
+        go.animation.GetClip(inClip).localPosition = go.transform.localPosition;
+        go.animation.GetClip(outClip).localPosition = go.transform.localPosition + new Vector3(0, OffScreen, 0);
     }
 
     public T Add<T>(GameObject go) where T : Component

@@ -163,6 +163,9 @@ namespace UnityEngine
     public class AnimationClip : Object
     {
         public float length;
+
+        /// The pose the clip leaves its object in, when it moves it (a stand-in for its curves).
+        public Vector3? localPosition;
     }
 
     public enum WrapMode
@@ -264,6 +267,8 @@ namespace UnityEngine
             s.enabled = true;
             s.time = 0;
             s.weight = 1f;
+            if (s.clip.localPosition.HasValue)
+                transform.localPosition = s.clip.localPosition.Value;
             Played.Add(name);
             return true;
         }
