@@ -304,7 +304,7 @@ public partial class Scene
             if (tile.IsBasicTile())
             {
                 // a plain bottle: a customer of its colour orders it
-                tile.primaryCustomer = CustomerData(customerHolder, type.ToString().Substring(6), (TileData.TileType)0);
+                tile.primaryCustomer = CustomerData(customerHolder, type.ToString().Substring(6));
                 customerData[i] = tile.primaryCustomer;
                 tile.colorBar = Sprite("ColorBar" + type.ToString().Substring(6), customerHolder, new Vector3(0f, 175f, 1f), new Vector3(10f, 1f, 1f), false);
                 tile.completeItem = new Material { name = "Order" + type.ToString().Substring(6) };
@@ -337,7 +337,9 @@ public partial class Scene
 
     void AltCustomer(GameObject holder, int index, TileData.TileType bottle, TileData.TileType altType, string name, int minStoryLevel)
     {
-        M3CustomerData data = CustomerData(holder, name, altType);
+        M3CustomerData data = CustomerData(holder, name);
+        data.isAltCustomer = true;
+        data.altCustomerType = altType;
         data.patienceModifier = 0.8f;
         data.tilesModifier = 1.5f;
         customerData[index] = data;
@@ -432,7 +434,7 @@ public partial class Scene
 
     /// A customer's portrait, shown by M3Customer over its counter: child 0 is the crystal badge
     /// shown when the customer pays in crystals.
-    M3CustomerData CustomerData(GameObject holder, string name, TileData.TileType altType)
+    M3CustomerData CustomerData(GameObject holder, string name)
     {
         GameObject go = Sprite("Customer" + name, holder, new Vector3(0f, 230f, 2f), new Vector3(8f, 8f, 8f), false);
         Sprite("CrystalBadge", go, new Vector3(30f, 270f, 1f), new Vector3(0.25f, 0.25f, 0.25f), false);
@@ -456,8 +458,6 @@ public partial class Scene
         data.patienceSound = Sfx(name + "_patience");
         data.itemReadySound = Sfx(name + "_itemReady");
         data.itemDeliveredSound = Sfx(name + "_itemDelivered");
-        data.isAltCustomer = (0 != altType);
-        data.altCustomerType = altType;
         return data;
     }
 

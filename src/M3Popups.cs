@@ -46,7 +46,7 @@ public class M3Popups : MonoBehaviour
 	}
 	public void Setup()
 	{
-		if (null != match3)
+		if (null != match3 && !m_hasListeners)     // Setup runs at every new game: listen once
 		{
 			m_hasListeners = true;
 			

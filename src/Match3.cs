@@ -59,6 +59,7 @@ public class Match3 : MonoBehaviour, MouseLikeObject
     public StoryRequirementsInGame starDialogDropdown;
 
     private int m_totalWeight = -1;
+    private bool m_totalWeightOnlyStandard;     // whether m_totalWeight counts the standard tiles only
 
     private float m_hintTime;
 
@@ -452,6 +453,7 @@ public class Match3 : MonoBehaviour, MouseLikeObject
                 for (int c = 0; c < cols; c++)
                 {
                     m_grid[r, c].ClearBacktile();
+                    Destroy(m_grid[r, c].Tile);     // a board left in progress still holds its tiles
                 }
             }
             UnlockBoard(false);
@@ -1032,8 +1034,9 @@ public class Match3 : MonoBehaviour, MouseLikeObject
 
     private TileData SelectTile()
     {
-        if (0 > m_totalWeight)
+        if (0 > m_totalWeight || m_totalWeightOnlyStandard != onlyStandardTiles)
         {
+            m_totalWeightOnlyStandard = onlyStandardTiles;
             m_totalWeight = 0;
             foreach (TileData tileType in m_allTiles)
             {

@@ -447,6 +447,7 @@ namespace UnityEngine
         internal bool m_finished;
         object m_waitFor;
         float m_waitUntil;
+        int m_yieldFrame;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
@@ -460,6 +461,8 @@ namespace UnityEngine
         {
             get
             {
+                if (Time.frameCount <= m_yieldFrame)
+                    return false;
                 if (m_waitFor is WaitForSeconds)
                     return Time.time >= m_waitUntil;
                 if (m_waitFor is WWW www)
@@ -491,6 +494,7 @@ namespace UnityEngine
                 return;
             }
             m_waitFor = m_routine.Current;
+            m_yieldFrame = Time.frameCount;
             if (m_waitFor is WaitForSeconds w)
                 m_waitUntil = Time.time + w.m_seconds;
         }
