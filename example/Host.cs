@@ -24,6 +24,8 @@ public class Host
         "  type TEXT           type TEXT on the on-screen keyboard and press Done\n" +
         "  key escape          press the phone's back key\n" +
         "  slide NAME VALUE    move the slider NAME to VALUE (0..1)\n" +
+        "  click               tap the screen anywhere (a splash screen)\n" +
+        "  load NAME           load a scene: main, splash, scripts, keylock or match3\n" +
         "  wait SECONDS        let the game run\n" +
         "  show                print the screen\n" +
         "  quit";
@@ -61,6 +63,8 @@ public class Host
             case "type": Type(words.Length > 1 ? words[1] : ""); break;
             case "key": PressKey(args[0]); break;
             case "slide": Slide(args[0], float.Parse(args[1], CultureInfo.InvariantCulture)); break;
+            case "click": Input.PressMouse(); Wait(frameTime * 2); break;
+            case "load": Load(args[0]); break;
             case "wait": Wait(float.Parse(args[0], CultureInfo.InvariantCulture)); break;
             case "show": return Show();
             case "help": return Help;
@@ -86,6 +90,13 @@ public class Host
         if (go.active)
             go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
         Wait(frameTime);
+    }
+
+    /// Loads the scene of that name (see Scene.Load), as Application.LoadLevel asks, and lets it start.
+    public void Load(string name)
+    {
+        scene = Scene.Load(name);
+        Wait(2f);
     }
 
     public void Slide(string name, float value)
@@ -216,8 +227,11 @@ public class Host
             if (label.enabled && !string.IsNullOrEmpty(label.text) && OnScreen(label.transform))
                 sb.Append("[").Append(label.name).Append("] ").Append(label.text.Replace("\n", " / ")).Append('\n');
         }
-        if (scene.match3.gameObject.active && scene.match3.GetGridSpace(0, 0) != null)
+        if (scene.match3 != null && scene.match3.gameObject.active && scene.match3.GetGridSpace(0, 0) != null)
         {
+            // the story's timer bar, as the time it stands for
+            if (scene.match3.storyMode && scene.timerBar != null && scene.timerBar.activeTimer)
+                sb.Append("time left: ").Append(scene.timerBar.TimeLeft.ToString("0.0", CultureInfo.InvariantCulture)).Append(" s\n");
             sb.Append("board:\n");
             for (int r = 0; r < scene.match3.rows; r++)
             {

@@ -13,11 +13,14 @@ public static class Program
     public const string GiftSecret = "PREFIX_PH" + "SECRET_PART_02" + "SUFFIX_PH";
     public const string GiftIV = "IV_PLACEHOLDER__";
 
-    /// The codes the gift server hands out: code -> (item, amount).
+    /// The codes the gift server hands out: code -> (item, amount). The item is the name of an item of the
+    /// store's catalogue (StoreManager grants the item whose itemName it matches, in any case).
     public static readonly Dictionary<string, KeyValuePair<string, int>> GiftCodes = new Dictionary<string, KeyValuePair<string, int>>
     {
-        { "WITCHGOLD", new KeyValuePair<string, int>("gold", 500) },
-        { "WITCHGEMS", new KeyValuePair<string, int>("crystals", 20) }
+        { "WITCHGOLD", new KeyValuePair<string, int>("Gold", 500) },
+        { "WITCHGEMS", new KeyValuePair<string, int>("Crystals", 20) },
+        { "WITCHSTARS", new KeyValuePair<string, int>("Star", 3) },
+        { "WITCHFROG", new KeyValuePair<string, int>("Frog", 1) }
     };
 
     static List<LocalServer> s_servers = new List<LocalServer>();
@@ -65,6 +68,9 @@ public static class Program
         }
         StartServers();
         host = new Host(Scene.Build());
+        // a level the game asks for is loaded once the command that asked has run
+        string level = null;
+        Application.LevelLoadRequested += name => level = name;
         for (int i = 0; i + 1 < args.Length; i += 2)
         {
             if (args[i] == "--frame")
@@ -78,6 +84,12 @@ public static class Program
             try
             {
                 Console.Write(host.Execute(line));
+                if (level != null)
+                {
+                    string name = level;
+                    level = null;
+                    host.Load(name);
+                }
             }
             catch (Exception e)
             {

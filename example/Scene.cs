@@ -17,7 +17,8 @@ public partial class Scene
         "MoreGames_in", "MoreGames_out", "Options_in", "Store_in", "Store_out", "StoryModeButtonsBottom",
         "SubMenuButtons2_GameOver_in", "SubMenuButtons2_GameOver_out", "SubMenuButtons2_in", "SubMenuButtonsOptions_in",
         "SubMenu_in", "SubMenu_out", "annie_menu_in", "annie_menu_out", "mapscreen_in", "opensign_in", "opensign_out",
-        "popup_hide", "popup_show", "requirements_in", "requirements_ingame_idle", "requirements_loop", "sign_menu_in",
+        "popup_hide", "popup_show", "requirements_in", "requirements_ingame_idle", "requirements_ingame_1Star",
+        "requirements_ingame_2Stars", "requirements_ingame_3Stars", "requirements_loop", "sign_menu_in",
         "sign_menu_out", "storyscreen_in", "storyscreen_out", "tut_arrow_customer_left", "tut_arrow_customer_right",
         "tut_arrow_dragonfire", "tut_arrow_hearts", "main_menu_buttons_in", "main_menu_buttons_in_cont",
         "main_menu_buttons_out", "main_menu_buttons_out_cont", "idle"

@@ -28,6 +28,7 @@ public partial class Scene
     public M3AchievementTracker achievementTracker;     // on Match3's object
     public TimerBar timerBar;
     public StoryRequirementsInGame starRequirementsInGame;
+    public InGameDropDownPopup requirementsPopup;       // the in-game drop-down that lists the level's goals
     public HelpOverlayManager helpOverlay;
     public TileData[] tileTemplates;                    // by TileData.TileType
     public M3CustomerData[] customerData;               // by bottle colour (TileType 0-8), then the alt customers
@@ -268,6 +269,16 @@ public partial class Scene
         }
         starRequirementsInGame.soundTrumpets = Sfx("trumpets");
         match3.starDialogDropdown = starRequirementsInGame;
+
+        // the in-game drop-down: gold, crystals and customers for one, two and three stars, row by row
+        GameObject popup = Obj("InGameRequirementsPopup", match3Root);
+        popup.transform.position = new Vector3(0f, 100f, -6f);
+        requirementsPopup = Add<InGameDropDownPopup>(popup);
+        requirementsPopup.textLabel = LabelAt("InGamePopupText", popup, new Vector3(0f, 160f, -6f));
+        requirementsPopup.rootStoryInfo = Obj("InGamePopupStoryInfo", popup);
+        requirementsPopup.requirements = new UILabel[9];
+        for (int i = 0; i < 9; i++)
+            requirementsPopup.requirements[i] = LabelAt("InGamePopupRequirement" + (i + 1), requirementsPopup.rootStoryInfo, new Vector3(-100f + 100f * (i % 3), 130f - 30f * (i / 3), -6f));
     }
 
     // Effect templates shared by many owners
@@ -513,19 +524,28 @@ public partial class Scene
 
     // ---- pet and heart meter ----
 
+    /// The pets the store sells, M3Pet.PetType 0 to GreenDragon in its order (the store finds a pet's
+    /// slot by its type): each a dragon at heart, in its own art; the one in play is the store's active pet.
     void BuildPet()
     {
+        for (int i = (int)M3Pet.PetType.GreenDragon; i >= 0; i--)
+            BuildPet((M3Pet.PetType)i);
+    }
+
+    void BuildPet(M3Pet.PetType type)
+    {
         Vector3 at = new Vector3(-200f, -335f, -5f);
-        GameObject go = Sprite("Dragon", match3Root, at, Vector3.one);
+        GameObject go = Sprite(M3Pet.PetType.Dragon == type ? "Dragon" : type.ToString(), match3Root, at, Vector3.one);
         Add<BoxCollider>(go).size = new Vector3(60f, 60f, 1f);
         Add<MouseLike>(go);
         M3Dragon dragon = Add<M3Dragon>(go);
-        pet = dragon;
-        dragon.type = M3Pet.PetType.Dragon;
+        if (M3Pet.PetType.Dragon == type)
+            pet = dragon;
+        dragon.type = type;
         dragon.match3 = match3;
         GameObject body = Sprite("DragonBody", go, at + new Vector3(0f, 0f, -0.5f), new Vector3(6f, 6f, 6f));
         M3AnimTexture bodyAnim = Add<M3AnimTexture>(body);
-        bodyAnim.cols = 4;
+        bodyAnim.cols = M3Pet.PetType.Dragon == type ? 4 : 1;     // the other pets' art is a still picture
         bodyAnim.framesPerSecond = 8f;
         dragon.levelDisplay = Sprite("LevelDisplay", go, at + new Vector3(20f, 25f, -1f), new Vector3(2f, 2f, 2f));
         // the thermometer: the fill sinks by its height (levels to go times its z scale)

@@ -4,7 +4,8 @@
 //
 // Buttons a player can press (by name, or by path where names repeat):
 //   main menu:    NewGameButton, ContinueButton, OptionsButton, HighScoreButton, StoreButton
-//   new game:     YesButton (Story) / NoButton (Challenge), NewGameBigButton (play), BackButton,
+//   new game:     YesButton (Story) / NoButton (Challenge), CloseDialogButton (neither; also on the
+//                 rating question: YesButton / NoButton), NewGameBigButton (play), BackButton,
 //                 SkipQuestButton; on the map: Level1..Level48, PrevPageButton, NextPageButton,
 //                 NextLevelButton (Rules / Next), ReplayLevelButton (Story / Replay)
 //   options:      SubOptionsButton, HelpButton, CreditsButton, MoreGamesButton, BackButton,
@@ -93,6 +94,9 @@ public partial class Scene
         // turns on as a whole
         dropdownDialog = Dialog("DropdownDialog", sceneRoot);
         menu.goDropdownDialog = dropdownDialog.gameObject;
+        // it drops in and out; its close button tells the listeners (DropDownDialog.PopupClosed)
+        Slides(dropdownDialog.gameObject, "MoreGames_in", "MoreGames_out");
+        Button("CloseDialogButton", dropdownDialog.gameObject, dropdownDialog.gameObject, "OnPopupClosed");
     }
 
     DropDownDialog Dialog(string name, GameObject parent)
@@ -347,6 +351,9 @@ public partial class Scene
             moreGames.gamesInfo[i] = entry;
         }
         Button("MoreGamesOkButton", go, go, "OnOk");
+        // the page slides in when shown and out again on OK
+        Slides(go, "MoreGames_in", "MoreGames_out");
+        go.transform.localPosition = new Vector3(0, OffScreen, 0);
     }
 
     // ---- the game over page ----
@@ -452,8 +459,9 @@ public partial class Scene
         GameObject grid = Obj("Grid", go);
         Add<SpringPosition>(grid);
         store.GridObject = grid;
+        // two rows, a column every 128 units: at rest the grid shows four columns
         for (int i = 1; i <= 26; i++)
-            PurchaseSlot("PurchaseSlot" + i, grid);
+            PurchaseSlot("PurchaseSlot" + i, grid).transform.localPosition = new Vector3(64f + 128f * ((i - 1) / 2), 90f - 180f * ((i - 1) % 2), 0f);
 
         // the offers row of the crystals category, hidden until that category is shown
         GameObject offers = Obj("MoreCrystalsGroup", go);
@@ -478,15 +486,16 @@ public partial class Scene
     }
 
     /// A store slot with the children StoreSlotHelper finds by name.
-    void PurchaseSlot(string name, GameObject grid)
+    GameObject PurchaseSlot(string name, GameObject grid)
     {
         GameObject slot = Button(name, grid, null, "SlotBackgroundPress");
         slot.GetComponent<UIButtonMessage>().target = slot;
         Add<StoreSlotHelper>(slot);
         Add<UIDragObject>(slot).target = grid.transform;
 
-        Button("ActiveBox", slot, slot, "SlotActivePress");
-        Button("ActiveBoxChecked", slot, slot, "SlotActivePress");
+        // the art of the boxes, the new tag and the lock, in words
+        Label("ActiveBoxLabel", Button("ActiveBox", slot, slot, "SlotActivePress"), "Use");
+        Label("ActiveBoxCheckedLabel", Button("ActiveBoxChecked", slot, slot, "SlotActivePress"), "In use");
         Obj("BannerBgrd", slot);
         Label("BannerLabel", slot, "");
         GameObject buttons = Obj("Buttons", slot);
@@ -495,14 +504,15 @@ public partial class Scene
         Obj("CountBackground", slot);
         Label("CountLabel", slot, "");
         Sprite("Item", slot, "");
-        Obj("NewTag", slot);
+        Label("NewTag", slot, "New!");
         Obj("Highlight", slot);
         Label("PriceLabel", slot, "");
         Obj("PriceTag_Blank", slot);
         Obj("PriceTag_Crystals", slot);
         Obj("PriceTag_Gold", slot);
         Label("YouOwnLabel", slot, "");
-        Obj("Lock", slot);
+        Label("Lock", slot, "Locked");
+        return slot;
     }
 
     const StoreInfo.CurrencyType InGold = StoreInfo.CurrencyType.Gold;
@@ -517,38 +527,52 @@ public partial class Scene
         m_itemSprites = Obj("ItemSprites", go);
         m_itemSprites.active = false;
 
+        // exchanges (otherInAppID "kindle"): the price is in the other currency; the only items of builds
+        // without in-app purchases, and the last of each category here (the price tag reads the build's "$")
+        StoreInfo.CurrencyItem goldForCrystals = Currency("Gold for Crystals", "Trade 10 crystals for 5,000 gold.", 5000, 10, "", "10 crystals");
+        goldForCrystals.currencyType = InCrystals;
+        goldForCrystals.otherInAppID = "kindle";
+        info.kindleGoldCategory.items = new[] { goldForCrystals };
+        StoreInfo.CurrencyItem crystalsForGold = Currency("Crystals for Gold", "Trade 10,000 gold for 10 crystals.", 10, 10000, "", "10,000 gold");
+        crystalsForGold.currencyType = InGold;
+        crystalsForGold.otherInAppID = "kindle";
+        info.kindleCrystalsCategory.items = new[] { crystalsForGold };
+
         info.goldCategory.items = new[]
         {
             Currency("Gold", "A pouch of 5,000 gold.", 5000, 1, "ww_gold_5000", ""),
             Currency("Sack of Gold", "A sack of 30,000 gold.", 30000, 5, "ww_gold_30000", ""),
-            Currency("Chest of Gold", "A chest of 75,000 gold.", 75000, 10, "ww_gold_75000", "Best value!")
+            Currency("Chest of Gold", "A chest of 75,000 gold.", 75000, 10, "ww_gold_75000", "Best value!"),
+            goldForCrystals
         };
         info.crystalsCategory.items = new[]
         {
             Currency("Crystals", "A handful of 10 crystals.", 10, 1, "ww_crystals_10", ""),
             Currency("Pouch of Crystals", "A pouch of 60 crystals.", 60, 5, "ww_crystals_60", ""),
-            Currency("Free Crystals", "Earn free crystals by trying offers.", 0, 0, "", "Free!")
+            Currency("Free Crystals", "Earn free crystals by trying offers.", 0, 0, "", "Free!"),
+            crystalsForGold
         };
         info.crystalsCategory.items[2].otherInAppID = "tapjoy";
 
-        // exchanges for builds without in-app purchases: the price is in the other currency
-        StoreInfo.CurrencyItem goldForCrystals = Currency("Gold for Crystals", "Trade 10 crystals for 5,000 gold.", 5000, 10, "", "");
-        goldForCrystals.currencyType = InCrystals;
-        goldForCrystals.otherInAppID = "kindle";
-        info.kindleGoldCategory.items = new[] { goldForCrystals };
-        StoreInfo.CurrencyItem crystalsForGold = Currency("Crystals for Gold", "Trade 10,000 gold for 10 crystals.", 10, 10000, "", "");
-        crystalsForGold.currencyType = InGold;
-        crystalsForGold.otherInAppID = "kindle";
-        info.kindleCrystalsCategory.items = new[] { crystalsForGold };
-
+        // the pets and the back tiles in the order of their types: the store finds the active one's slot by its type
         info.petsCategory.items = new[]
         {
             Pet("Dragon", "Your faithful dragon burns a cross of bottles.", M3Pet.PetType.Dragon, 0, InGold, 0),
-            Pet("Blue Dragon", "A cool dragon that fills up faster.", M3Pet.PetType.BlueDragon, 20, InCrystals, 0),
-            Pet("Green Dragon", "A forest dragon with a wide breath.", M3Pet.PetType.GreenDragon, 50000, InGold, 0),
-            Pet("Gold Dragon", "The king's own dragon. Unlocked at story level 25.", M3Pet.PetType.GoldDragon, 80, InCrystals, 24)
+            Pet("Black Cat", "A lucky cat that burns bottles like a dragon.", M3Pet.PetType.BlackCat, 8000, InGold, 0),
+            Pet("Mouse", "A brave little mouse with a fiery breath.", M3Pet.PetType.Mouse, 5000, InGold, 0),
+            Pet("Frog", "A frog that spits fire across the cauldron.", M3Pet.PetType.Frog, 10, InCrystals, 0),
+            Pet("Raven", "A raven that scorches bottles from above.", M3Pet.PetType.Raven, 12000, InGold, 0),
+            Pet("Vampire Bat", "A bat that burns the night's bottles.", M3Pet.PetType.VampireBat, 15, InCrystals, 0),
+            Pet("Iguana", "An iguana as hot as the sun.", M3Pet.PetType.Iguana, 20000, InGold, 0),
+            Pet("Blue Dragon", "A cool dragon with a blue flame.", M3Pet.PetType.BlueDragon, 20, InCrystals, 0),
+            Pet("Snow Owl", "An owl whose cold fire breaks bottles.", M3Pet.PetType.SnowOwl, 30000, InGold, 0),
+            Pet("Fairy", "A fairy whose sparks burn bottles.", M3Pet.PetType.Fairy, 30, InCrystals, 0),
+            Pet("Pony", "A pony with a fiery mane.", M3Pet.PetType.Pony, 40000, InGold, 0),
+            Pet("Elf", "An elf with a torch for every bottle.", M3Pet.PetType.Elf, 40, InCrystals, 0),
+            Pet("White Cat", "The queen's own cat. Unlocked at story level 25.", M3Pet.PetType.WhiteCat, 45000, InGold, 24),
+            Pet("Green Dragon", "A forest dragon, won in the village's last level.", M3Pet.PetType.GreenDragon, 50000, InGold, 0)
         };
-        info.petsCategory.items[1].NewItem = true;
+        info.petsCategory.items[7].NewItem = true;
 
         info.specialTilesCategory.items = new[]
         {
@@ -574,13 +598,18 @@ public partial class Scene
         info.backgroundTilesCategory.items = new[]
         {
             Back("Dark Brown Tiles", "The workshop's plain tiles.", M3BackTile.BackTileType.NormalDarkBrown, 0, InGold),
-            Back("Dark Red Tiles", "Flip them all for a burst of gold.", M3BackTile.BackTileType.DarkRed, 5000, InGold),
-            Back("Silver Tiles", "Flip them all for a burst of score.", M3BackTile.BackTileType.Silver, 10000, InGold),
+            Back("Dark Red Tiles", "Flip them all for a bonus.", M3BackTile.BackTileType.DarkRed, 5000, InGold),
+            Back("Silver Tiles", "Flip them all for a bonus.", M3BackTile.BackTileType.Silver, 10000, InGold),
+            Back("Dark Purple Tiles", "Flip them all for a bonus.", M3BackTile.BackTileType.DarkPurple, 12000, InGold),
             Back("Heart Tiles", "Flip them all to cheer every customer.", M3BackTile.BackTileType.Heart, 15, InCrystals),
             Back("Star Tiles", "Flip them all for automatic moves.", M3BackTile.BackTileType.Star, 20, InCrystals),
-            Back("Flower Tiles", "Flip them all to see the picture.", M3BackTile.BackTileType.PictureFlowers, 25000, InGold)
+            Back("Snowflake Tiles", "Flip them all to freeze the customers' patience.", M3BackTile.BackTileType.Snowflake, 18, InCrystals),
+            Back("Double Tiles", "Flip them all for a bigger bonus.", M3BackTile.BackTileType.X2, 20000, InGold),
+            Back("Triple Tiles", "Flip them all for the biggest bonus.", M3BackTile.BackTileType.X3, 30, InCrystals),
+            Back("Flower Tiles", "Flip them all to see the picture.", M3BackTile.BackTileType.PictureFlowers, 25000, InGold),
+            Back("Annie Tiles", "Flip them all to see Annie.", M3BackTile.BackTileType.PictureAnnie, 35000, InGold)
         };
-        info.backgroundTilesCategory.items[5].NewItem = true;
+        info.backgroundTilesCategory.items[9].NewItem = true;
 
         // all nine colours, so that the store can count the six in play
         info.potionsCategory.items = new[]
@@ -757,7 +786,7 @@ public partial class Scene
             int stage = i / 12;
             int step = i % 12;
             int customers = 3 + step / 2 + 2 * stage;
-            int gold = 200 + 100 * step + 400 * stage;
+            int gold = 150 + 50 * step + 150 * stage;
             levels[i] = new MapScreen.LevelRequirements
             {
                 time = 90 + 5 * step + 15 * stage,

@@ -393,6 +393,8 @@ public class M3Customer : MonoBehaviour {
 		m_bTriggerRefresh = false;
 		selected = null;
 		Match3.ClearEffect(fullEffect.transform.parent.gameObject);
+		foreach(GameObject tile in m_pulledTiles) { Destroy(tile); }	// tiles still flying to a game left
+		m_pulledTiles.Clear();
 	}
 
 	private void Update() {
@@ -665,7 +667,6 @@ public class M3Customer : MonoBehaviour {
 						}
 					}
 					if(!match3.storyMode) {
-						OnWaveEnded(new WaveEndedArgs(totalHearts, maxService));
 						s_failedCustomers = 0;
 						s_oneHeartCustomers = 0;
 						s_twoHeartCustomers = 0;
@@ -673,6 +674,7 @@ public class M3Customer : MonoBehaviour {
 						s_fourHeartCustomers = 0;
 						s_levelsComplete++;
 						UpdateGlobals(match3);
+						OnWaveEnded(new WaveEndedArgs(totalHearts, maxService));
 					} else if(match3.storyModeEndGame && null == m_deliveredEffect ) {
 						if (gameOverCountdown < 0) {
 							gameOverCountdown = 60;

@@ -138,6 +138,7 @@ public class M3HeartMeter : MonoBehaviour, MouseLikeObject
 				OnUsedHeartPower();
 				match3.PlaySound(heartToCustomers);
 				GameObject o = (GameObject)UnityEngine.Object.Instantiate(heartFillEffect.gameObject);
+				o.SetActiveRecursively(true);	// the template is kept inactive
 				o.transform.position = heartFillEffect.transform.position;
 				((M3Suicide)o.GetComponent("M3Suicide")).enabled = true;
 			}

@@ -273,7 +273,7 @@ public class M3QuestTracker : MonoBehaviour
         Match3 sender_match3 = sender as Match3;
         if (null != sender_match3) {
             if (null != sender_match3.currBackTile) { CompleteQuest(QuestID.Q14_UseBackground); }
-            if ((null != sender_match3.currPet) && (M3Pet.PetType.Invalid != sender_match3.currPet.type)) { CompleteQuest(QuestID.Q18_NewPet); }
+            if ((null != sender_match3.currPet) && (M3Pet.PetType.Dragon != sender_match3.currPet.type)) { CompleteQuest(QuestID.Q18_NewPet); }
         }
         TileData[] gems =  FindObjectsOfType(typeof(TileData)) as TileData[];
         if (gems.Length > 0)

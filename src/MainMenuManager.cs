@@ -442,6 +442,7 @@ public class MainMenuManager : MonoBehaviour
         goAnnie.SetActiveRecursively(false);
         goSign.active = false;
         goMainButtons.SetActiveRecursively(false);
+        goContinueButton.SetActiveRecursively(false);
 
         goOptions.SetActiveRecursively(false);
         goCredits.SetActiveRecursively(false);

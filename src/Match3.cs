@@ -968,7 +968,7 @@ public class Match3 : MonoBehaviour, MouseLikeObject
         scoreKeeper.UpdateScore();
 
         heartMeter.numHearts = prefHelper.saveNumHearts;
-        currPet.Fill = prefHelper.savePetLevel;
+        if (null != currPet) currPet.Fill = prefHelper.savePetLevel;   // no pet when the player took it off in the store
     }
 
     private void PopulateGrid(bool avoidMatches, bool requireMove)

@@ -1786,7 +1786,7 @@ public class StoreManager : MonoBehaviour
     public void SavePlayerInventory()
     {
         // Game will not save until it's done a full pass of store checks
-        if( !bHasLoaded )
+        if( !bHasLoaded || !IsStoreVisible() ) // closed, the prefs hold the newer inventory (games, quests)
             return;
 
         if (GetNumActivePotions() != 6)//auto equip new potions when not 6 is active.

@@ -1,7 +1,9 @@
 // Stands in for the Google Play billing plug-in (IABAndroid, IABAndroidManager). Calls are
 // recorded in IABAndroid.Calls. After init the service answers, on the next frame, whether
 // billing is supported (BillingSupported, true unless a test changes it). Nothing is paid
-// here: a purchase request raises purchaseFailedEvent. Only a test's own call to
+// here: a purchase request is declined, and the service answers it on the next frame with
+// billingSupportedEvent(false), the one answer besides a success that the game listens to (it
+// then tells the player the store cannot be reached). Only a test's own call to
 // SimulatePurchaseSucceeded raises purchaseSucceededEvent.
 using System;
 using System.Collections.Generic;
@@ -15,13 +17,13 @@ public static class IABAndroid
     public static void init(string publicKey)
     {
         Calls.Add("init(" + publicKey + ")");
-        IABAndroidManager.AnswerBillingSupportedNextFrame();
+        IABAndroidManager.AnswerBillingSupportedNextFrame(BillingSupported);
     }
 
     public static void purchaseProduct(string productId)
     {
         Calls.Add("purchaseProduct(" + productId + ")");
-        IABAndroidManager.RaisePurchaseFailed(productId);
+        IABAndroidManager.AnswerBillingSupportedNextFrame(false);
     }
 
     public static void stopBillingService()
@@ -42,18 +44,19 @@ public class IABAndroidManager : MonoBehaviour
 {
     public static event Action<bool> billingSupportedEvent;
     public static event Action<string> purchaseSucceededEvent;
-    public static event Action<string> purchaseFailedEvent;
 
     static IABAndroidManager s_instance;
     bool mAnswerPending;
+    bool mAnswer;
 
-    internal static void AnswerBillingSupportedNextFrame()
+    internal static void AnswerBillingSupportedNextFrame(bool supported)
     {
         if (s_instance == null)
         {
             s_instance = new GameObject("IABAndroidManager").AddComponent<IABAndroidManager>();
         }
         s_instance.mAnswerPending = true;
+        s_instance.mAnswer = supported;
     }
 
     internal static void RaisePurchaseSucceeded(string productId)
@@ -64,14 +67,6 @@ public class IABAndroidManager : MonoBehaviour
         }
     }
 
-    internal static void RaisePurchaseFailed(string productId)
-    {
-        if (purchaseFailedEvent != null)
-        {
-            purchaseFailedEvent(productId);
-        }
-    }
-
     void Update()
     {
         if (mAnswerPending)
@@ -79,7 +74,7 @@ public class IABAndroidManager : MonoBehaviour
             mAnswerPending = false;
             if (billingSupportedEvent != null)
             {
-                billingSupportedEvent(IABAndroid.BillingSupported);
+                billingSupportedEvent(mAnswer);
             }
         }
     }

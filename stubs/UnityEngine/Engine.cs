@@ -72,6 +72,9 @@ namespace UnityEngine
 
         public static void Step(float deltaTime)
         {
+            // what a host did between two frames (a tap, a drag) is part of the frame before, as the
+            // input is in Unity: what it destroyed is gone before this frame starts
+            DestroyDue();
             Time.Advance(deltaTime);
             Input.BeginFrame();
 
@@ -127,6 +130,12 @@ namespace UnityEngine
             GUI.BeginFrame();
             CallAll("OnGUI");
 
+            DestroyDue();
+            Input.EndFrame();
+        }
+
+        static void DestroyDue()
+        {
             foreach (PendingDestroy pd in s_destroys.ToArray())
             {
                 if (Time.time >= pd.due)
@@ -135,7 +144,6 @@ namespace UnityEngine
                     DestroyNow(pd.target);
                 }
             }
-            Input.EndFrame();
         }
 
         /// Steps frames of deltaTime until the given seconds have passed.
