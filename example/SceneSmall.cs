@@ -2,7 +2,6 @@
 // the phone loads a level (Scene.Load by name, from a test, the host's "load" command or
 // Application.LoadLevel): a splash screen (OnClick), a page of the small scripts, the promo key pad
 // (Keylock, KeylockButton) and a board that starts by itself (StartMatch3).
-using System;
 using UnityEngine;
 
 public partial class Scene
