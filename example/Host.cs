@@ -53,12 +53,12 @@ public class Host
         switch (words[0].ToLowerInvariant())
         {
             case "press": Press(words[1]); break;
-            case "swap": Swap(Int(args[0]), Int(args[1]), args[2]); break;
-            case "tap": TapCell(Int(args[0]), Int(args[1])); break;
-            case "pet": DragPet(Int(args[0]), Int(args[1])); break;
-            case "heart": DragHeartMeter(); break;
-            case "deliver": Deliver(Int(args[0])); break;
-            case "stir": Stir(); break;
+            case "swap": return Dragged(Swap(Int(args[0]), Int(args[1]), args[2]));
+            case "tap": return Dragged(TapCell(Int(args[0]), Int(args[1])));
+            case "pet": return Dragged(DragPet(Int(args[0]), Int(args[1])));
+            case "heart": return Dragged(DragHeartMeter());
+            case "deliver": return Dragged(Deliver(Int(args[0])));
+            case "stir": return Dragged(Stir());
             case "shake": Shake(); break;
             case "type": Type(words.Length > 1 ? words[1] : ""); break;
             case "key": PressKey(args[0]); break;
@@ -71,6 +71,11 @@ public class Host
             default: return "unknown command: " + words[0] + "\n" + Help;
         }
         return "";
+    }
+
+    static string Dragged(bool pressed)
+    {
+        return pressed ? "" : "nothing there to drag\n";
     }
 
     static int Int(string s)
@@ -127,11 +132,26 @@ public class Host
         return scene.camera.WorldToScreenPoint(world);
     }
 
-    /// A drag with the mouse on an object that has MouseLike: down at from, a few moves, up at to.
-    public void Drag(GameObject target, Vector3 from, Vector3 to, int steps = 6)
+    /// The mouse pressed at a point, as Unity's mouse events reach it: OnMouseDown goes only to the
+    /// enabled collider that the camera's ray hits there. Returns that object, or null when none is hit.
+    GameObject MouseDown(Vector3 at)
     {
-        Input.mousePosition = Screen(from);
+        Input.mousePosition = Screen(at);
+        RaycastHit hit;
+        if (!Physics.Raycast(scene.camera.ScreenPointToRay(Input.mousePosition), out hit))
+            return null;
+        GameObject target = hit.collider.gameObject;
         target.SendMessage("OnMouseDown", SendMessageOptions.DontRequireReceiver);
+        return target;
+    }
+
+    /// A drag with the mouse: down at from (see MouseDown), a few moves, up at to. False when
+    /// nothing there took the press.
+    public bool Drag(Vector3 from, Vector3 to, int steps = 6)
+    {
+        GameObject target = MouseDown(from);
+        if (target == null)
+            return false;
         Wait(frameTime);
         for (int i = 1; i <= steps; i++)
         {
@@ -140,6 +160,7 @@ public class Host
         }
         target.SendMessage("OnMouseUp", SendMessageOptions.DontRequireReceiver);
         Wait(frameTime);
+        return true;
     }
 
     public Vector3 Cell(int row, int col)
@@ -150,7 +171,7 @@ public class Host
         return space.Position;
     }
 
-    public void Swap(int row, int col, string direction)
+    public bool Swap(int row, int col, string direction)
     {
         int r = row, c = col;
         switch (direction.ToLowerInvariant())
@@ -161,47 +182,49 @@ public class Host
             case "right": c++; break;
             default: throw new ArgumentException("direction is up, down, left or right");
         }
-        Drag(scene.match3.gameObject, Cell(row, col), Cell(r, c));
+        return Drag(Cell(row, col), Cell(r, c));
     }
 
-    public void TapCell(int row, int col)
+    public bool TapCell(int row, int col)
     {
-        Drag(scene.match3.gameObject, Cell(row, col), Cell(row, col), 1);
+        return Drag(Cell(row, col), Cell(row, col), 1);
     }
 
-    public void DragPet(int row, int col)
+    public bool DragPet(int row, int col)
     {
         M3Pet pet = scene.match3.currPet;
-        Drag(pet.gameObject, pet.transform.position, Cell(row, col));
+        return Drag(pet.transform.position, Cell(row, col));
     }
 
-    public void DragHeartMeter()
+    public bool DragHeartMeter()
     {
-        GameObject meter = scene.match3.heartMeter.gameObject;
-        Drag(meter, meter.transform.position, meter.transform.position + new Vector3(0, 200, 0));
+        Vector3 meter = scene.match3.heartMeter.transform.position;
+        return Drag(meter, meter + new Vector3(0, 200, 0));
     }
 
-    public void Deliver(int customer)
+    public bool Deliver(int customer)
     {
-        GameObject item = scene.match3.customers[customer - 1].fullEffect.gameObject;
-        Drag(item, item.transform.position, item.transform.position + new Vector3(0, 200, 0));
+        Vector3 item = scene.match3.customers[customer - 1].fullEffect.transform.position;
+        return Drag(item, item + new Vector3(0, 200, 0));
     }
 
     /// Circles over the board's centre, as a player stirs a locked cauldron.
-    public void Stir()
+    public bool Stir()
     {
         Vector3 centre = (Cell(0, 0) + Cell(scene.match3.rows - 1, scene.match3.cols - 1)) / 2;
         float radius = (Cell(0, 1) - Cell(0, 0)).magnitude * 2;
-        Input.mousePosition = Screen(centre + new Vector3(radius, 0, 0));
-        scene.match3.SendMessage("OnMouseDown", SendMessageOptions.DontRequireReceiver);
+        GameObject target = MouseDown(centre + new Vector3(radius, 0, 0));
+        if (target == null)
+            return false;
         for (int i = 1; i <= 96; i++)
         {
             float a = i * Mathf.PI / 8;
             Input.mousePosition = Screen(centre + new Vector3(Mathf.Cos(a) * radius, Mathf.Sin(a) * radius, 0));
             Wait(frameTime);
         }
-        scene.match3.SendMessage("OnMouseUp", SendMessageOptions.DontRequireReceiver);
+        target.SendMessage("OnMouseUp", SendMessageOptions.DontRequireReceiver);
         Wait(frameTime);
+        return true;
     }
 
     /// Shakes the phone left and right, up and down for a second.
@@ -253,6 +276,21 @@ public class Host
                     .Append(" patience ").Append(customer.patience.ToString("0.0", CultureInfo.InvariantCulture))
                     .Append(customer.ready ? " READY" : "").Append('\n');
             }
+            // the heart meter, the pet, the hint and the locked cauldron, as the screen draws them
+            M3HeartMeter meter = scene.match3.heartMeter;
+            sb.Append("heart meter: ").Append(meter.numHearts).Append('/').Append(meter.numberToFill)
+                .Append(meter.top.renderer.enabled ? " FULL" : "").Append('\n');
+            M3Pet pet = scene.match3.currPet;
+            if (pet != null)
+                sb.Append("pet: ").Append(pet.type).Append(" level ").Append(pet.Level)
+                    .Append(" fill ").Append(pet.Fill).Append('/').Append(pet.levelScore).Append('\n');
+            foreach (GameObject hint in new[] { scene.match3.h_hint, scene.match3.v_hint, scene.match3.s_hint })
+            {
+                if (hint.renderer.enabled)
+                    sb.Append("hint: ").Append(CellsAt(hint.transform.position)).Append('\n');
+            }
+            if (scene.match3.crashDisplay.renderer.enabled)
+                sb.Append("cauldron locked: stir or shake\n");
         }
         Append(sb, "opened", Application.OpenedURLs);
         Append(sb, "flurry", FlurryAgent.Calls);
@@ -260,6 +298,24 @@ public class Host
         Append(sb, "tapjoy", TapjoyAndroid.Calls);
         Append(sb, "openfeint", OpenFeintController.Calls);
         return sb.ToString();
+    }
+
+    /// The board cells that a hint drawn at this point covers (its centre is on one cell, or between two).
+    string CellsAt(Vector3 at)
+    {
+        Vector3 step = Cell(1, 1) - Cell(0, 0);
+        float reach = 0.6f * Math.Min(Math.Abs(step.x), Math.Abs(step.y));
+        List<string> cells = new List<string>();
+        for (int r = 0; r < scene.match3.rows; r++)
+        {
+            for (int c = 0; c < scene.match3.cols; c++)
+            {
+                Vector3 d = Cell(r, c) - at;
+                if (new Vector2(d.x, d.y).magnitude < reach)
+                    cells.Add(r + " " + c);
+            }
+        }
+        return string.Join(" and ", cells);
     }
 
     /// In the camera's view, and not under a panel that is switched off (NGUI draws nothing of it).

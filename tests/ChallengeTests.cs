@@ -287,6 +287,12 @@ public class ChallengeTests
 		g.host.Wait(1f);
 		True(first.collectedTiles >= 3 && !fly);
 
+		// an unfinished order's item takes no touch: dragging at it pays nothing
+		int score = g.scene.scoreKeeper.score;
+		Equal("nothing there to drag\n", g.host.Execute("deliver " + (Array.IndexOf(customers, first) + 1)));
+		False(first.served);
+		Equal(score, g.scene.scoreKeeper.score);
+
 		// patience drains; a full order shows its item, dragged up it is delivered
 		True(first.patience < 1f);
 		Play(g, () => customers.Any(c => c.ready));
@@ -483,6 +489,11 @@ public class ChallengeTests
 		Tap(g, T.Heart);
 		Equal(1, meter.numHearts);
 		True(meter.bar.renderer.enabled && !meter.collider.enabled);
+		// a meter not full takes no touch: no patience given, the heart stays
+		float[] patience = g.scene.customers.Select(c => c.patience).ToArray();
+		Equal("nothing there to drag\n", g.host.Execute("heart"));
+		Equal(patience, g.scene.customers.Select(c => c.patience));
+		Equal(1, meter.numHearts);
 		Tap(g, T.HeartSilver);
 		Equal(5, meter.numHearts);
 		Sounds.Clear();
