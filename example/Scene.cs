@@ -46,6 +46,7 @@ public partial class Scene
         scene.menu = scene.Add<MainMenuManager>(scene.menuObject);
         scene.BuildMenu();
         scene.FillAll();
+        scene.helpDialog.ListeningObject = null;    // left empty: no script listens to the help pages
         Engine.LoadScene();
         return scene;
     }

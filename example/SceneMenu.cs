@@ -297,9 +297,12 @@ public partial class Scene
         helpDialog.headerSequence = new[] { "help_howtoplay", "help_fillingorders", "help_dragonfire", "help_specialitems", "help_hearts", "help_tiles" };
         helpDialog.imageSequence = new[] { "help_shot_howtoplay", "help_shot_fillingorders", "help_shot_dragonfire", "help_shot_specialitems", "help_shot_hearts", "help_shot_tiles" };
         helpDialog.textSequence = new[] { "HELP_HOWTOPLAY", "HELP_FILLINGORDERS", "HELP_DRAGONFIRE", "HELP_SPECIALITEMS", "HELP_FILLINGHEARTS", "HELP_TILES" };
-        helpDialog.ListeningObject = rules;  // nothing on the menu listens to the pages
         Button("HelpNextButton", dialog, dialog, "AdvanceHelp", "NEXT");
-        Button("HelpOkButton", dialog, dialog, "OnOK", "OK");
+        // OK closes the pages and goes back to the options page, as the sub-menu's Options button does
+        GameObject ok = Button("HelpOkButton", dialog, dialog, "OnOK", "OK");
+        UIButtonMessage toOptions = Add<UIButtonMessage>(ok);
+        toOptions.target = menuObject;
+        toOptions.functionName = "SubOptionsButtonPressed";
 
         GameObject credits = Obj("Credits", root);
         Label("CreditsText", credits, "", "CREDITS_TEXT");
@@ -415,7 +418,6 @@ public partial class Scene
         GameObject totals = Obj("GameoverRoot_left", page);
         menu.gameOverTotalGold = Counter("TotalGold", totals);
         menu.gameOverTotalCrystals = Counter("TotalCrystals", totals);
-        menu.gameOverTotalCustomers = Counter("TotalCustomers", totals);
     }
 
     // ---- the store ----
@@ -528,7 +530,7 @@ public partial class Scene
         m_itemSprites.active = false;
 
         // exchanges (otherInAppID "kindle"): the price is in the other currency; the only items of builds
-        // without in-app purchases, and the last of each category here (the price tag reads the build's "$")
+        // without in-app purchases, which read the kindle lists (this build sells for dollars)
         StoreInfo.CurrencyItem goldForCrystals = Currency("Gold for Crystals", "Trade 10 crystals for 5,000 gold.", 5000, 10, "", "10 crystals");
         goldForCrystals.currencyType = InCrystals;
         goldForCrystals.otherInAppID = "kindle";
@@ -542,15 +544,13 @@ public partial class Scene
         {
             Currency("Gold", "A pouch of 5,000 gold.", 5000, 1, "ww_gold_5000", ""),
             Currency("Sack of Gold", "A sack of 30,000 gold.", 30000, 5, "ww_gold_30000", ""),
-            Currency("Chest of Gold", "A chest of 75,000 gold.", 75000, 10, "ww_gold_75000", "Best value!"),
-            goldForCrystals
+            Currency("Chest of Gold", "A chest of 75,000 gold.", 75000, 10, "ww_gold_75000", "Best value!")
         };
         info.crystalsCategory.items = new[]
         {
             Currency("Crystals", "A handful of 10 crystals.", 10, 1, "ww_crystals_10", ""),
             Currency("Pouch of Crystals", "A pouch of 60 crystals.", 60, 5, "ww_crystals_60", ""),
-            Currency("Free Crystals", "Earn free crystals by trying offers.", 0, 0, "", "Free!"),
-            crystalsForGold
+            Currency("Free Crystals", "Earn free crystals by trying offers.", 0, 0, "", "Free!")
         };
         info.crystalsCategory.items[2].otherInAppID = "tapjoy";
 
@@ -576,14 +576,14 @@ public partial class Scene
 
         info.specialTilesCategory.items = new[]
         {
-            Tile("Heart", "Tap it to give every customer more patience.", TileData.TileType.Heart, 5, 2000, InGold, 0),
-            Tile("Silver Heart", "Tap it to give every customer much more patience.", TileData.TileType.HeartSilver, 5, 4000, InGold, 0),
-            Tile("Gold Heart", "Tap it to fill every customer's patience.", TileData.TileType.HeartGold, 5, 5, InCrystals, 0),
+            Tile("Heart", "Tap it to add a heart to the heart meter.", TileData.TileType.Heart, 5, 2000, InGold, 0),
+            Tile("Silver Heart", "Tap it to fill half the heart meter.", TileData.TileType.HeartSilver, 5, 4000, InGold, 0),
+            Tile("Gold Heart", "Tap it to fill the heart meter.", TileData.TileType.HeartGold, 5, 5, InCrystals, 0),
             Tile("Small Gold Bag", "Tap it for a little gold.", TileData.TileType.GoldBagSmall, 5, 1500, InGold, 0),
             Tile("Large Gold Bag", "Tap it for a lot of gold.", TileData.TileType.GoldBagLarge, 5, 4, InCrystals, 0),
             Tile("Star", "Tap it and the board makes moves by itself.", TileData.TileType.Star, 5, 3000, InGold, 0),
             Tile("Candy", "Tap it to sweeten every customer.", TileData.TileType.Candy, 5, 2500, InGold, 0),
-            Tile("Lightning Bolt", "Tap it to strike a row of bottles.", TileData.TileType.LightningBolt, 5, 3, InCrystals, 0),
+            Tile("Lightning Bolt", "Tap it to speed the bottles up for a while.", TileData.TileType.LightningBolt, 5, 3, InCrystals, 0),
             Tile("Fire Crystal", "Tap it to burn the bottles around it.", TileData.TileType.FireCrystal, 5, 3500, InGold, 0),
             Tile("Snowflake", "Tap it to freeze the customers' patience for a while.", TileData.TileType.Snowflake, 5, 3000, InGold, 0),
             Tile("Double Score", "Tap it to double the score for a while.", TileData.TileType.X2, 5, 4000, InGold, 0),
@@ -602,7 +602,7 @@ public partial class Scene
             Back("Silver Tiles", "Flip them all for a bonus.", M3BackTile.BackTileType.Silver, 10000, InGold),
             Back("Dark Purple Tiles", "Flip them all for a bonus.", M3BackTile.BackTileType.DarkPurple, 12000, InGold),
             Back("Heart Tiles", "Flip them all to cheer every customer.", M3BackTile.BackTileType.Heart, 15, InCrystals),
-            Back("Star Tiles", "Flip them all for automatic moves.", M3BackTile.BackTileType.Star, 20, InCrystals),
+            Back("Star Tiles", "Flip them all to burn every bottle and finish every order.", M3BackTile.BackTileType.Star, 20, InCrystals),
             Back("Snowflake Tiles", "Flip them all to freeze the customers' patience.", M3BackTile.BackTileType.Snowflake, 18, InCrystals),
             Back("Double Tiles", "Flip them all for a bigger bonus.", M3BackTile.BackTileType.X2, 20000, InGold),
             Back("Triple Tiles", "Flip them all for the biggest bonus.", M3BackTile.BackTileType.X3, 30, InCrystals),

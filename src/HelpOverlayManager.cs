@@ -231,7 +231,7 @@ public class HelpOverlayManager : MonoBehaviour
 
 		this.gameObject.transform.localPosition = Vector3.zero;
 
-		if (PlayerPrefsX.GetBool("hintsEnabled", false) && 
+		if (PlayerPrefsX.GetBool("hintsEnabled", true) && 
 		    !m_bListenForMatchTutorial && m_timeListenForMatchTutorial > 0.0f)
 		{
 			match3.hintTutorialActive = true;

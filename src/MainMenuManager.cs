@@ -370,6 +370,8 @@ public class MainMenuManager : MonoBehaviour
             CancelNewGame();
         else
         {
+            HideAllSubMenus(true);
+            HideAllSubMenus(false);
             AnimateMainButtons(true);
             goCredits.SetActiveRecursively(false);
         }
@@ -890,6 +892,7 @@ public class MainMenuManager : MonoBehaviour
     void PopupOk()
     {
         match3.prefHelper.saveExists = false;
+        goContinueButton.SetActiveRecursively(false);
         FlurryManager.ReportTimedEvent("Reset game in progress");
         goPopupWindow.animation.Play("popup_hide");
         Invoke("DeactivatePopup", goPopupWindow.animation.GetClip("popup_hide").length);

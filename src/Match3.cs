@@ -453,7 +453,6 @@ public class Match3 : MonoBehaviour, MouseLikeObject
                 for (int c = 0; c < cols; c++)
                 {
                     m_grid[r, c].ClearBacktile();
-                    Destroy(m_grid[r, c].Tile);     // a board left in progress still holds its tiles
                 }
             }
             UnlockBoard(false);

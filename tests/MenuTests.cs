@@ -421,6 +421,8 @@ public class MenuTests
             game.host.Execute("slide MusicSlider 0.3");
             Assert.Equal(0.3f, menu.musicSource.volume);   // at once
             game.host.Execute("press BackButton");
+            Assert.False(menu.goOptions.active || menu.goSubMenuButtons.active);
+            Assert.True(menu.goMainButtons.active && menu.goAnnie.active);
 
             // sounds at the next sound, hints in the game
             AudioSource.Played.Clear();
@@ -475,8 +477,11 @@ public class MenuTests
                 game.host.Execute("press HelpNextButton");
             }
             game.host.Execute("press HelpOkButton");
+            Assert.True(game.scene.menu.goOptions.active);
+            Assert.False(game.scene.menu.goRules.active);
             game.host.Execute("press BackButton");
             Assert.True(game.scene.menu.goMainButtons.active);
+            Assert.False(game.scene.menu.goOptions.active);
         }
     }
 

@@ -76,7 +76,6 @@ public class SmallScriptTests
                 p.storeActiveTiles[(int)t] = true;
             }
             p.WritePrefs();
-            PlayerPrefs.SetInt("hintsEnabled", 1);
             game.Start();
             MenuTests.NewChallenge(game);
             HelpOverlayManager help = game.scene.helpOverlay;

@@ -302,6 +302,7 @@ public class StoreTests
             Assert.Equal(Language.Get("CATEGORY_ITEMS"), Text("CategoryLabel"));
             Press(g, "CloseStoreButton", 1f);
             Assert.False(g.scene.store.IsStoreVisible());
+            Assert.False(Shown("ContinueButton"));      // the game given up is not offered again
             g.Quit();
             g.Start();
             Assert.False(Shown("ContinueButton"));
@@ -357,34 +358,6 @@ public class StoreTests
             g.Start();
             Assert.Equal(5000, g.scene.prefHelper.storeGold);
             Assert.Equal(60, g.scene.prefHelper.storeCrystals);
-        }
-    }
-
-    [Fact]
-    public void ExchangesTradeCrystalsForGoldAndBack()
-    {
-        using (Game g = new Game())
-        {
-            Wallet(g, 10000, 0);
-            OpenStore(g);
-            Press(g, "StoreCategories/2");
-            Assert.Equal("10,000 gold", Text("PurchaseSlot4/BannerLabel"));
-            Press(g, "PurchaseSlot4/Buttons/BuyButton", 2f);
-            Assert.Equal("0", Text("GoldLabel"));
-            Assert.Equal("10", Text("CrystalsLabel"));
-            Assert.Equal(10, PlayerPrefsX.GetInt("storeCrystals"));   // written at once
-
-            Press(g, "StoreCategories/1");
-            Press(g, "PurchaseSlot4/Buttons/BuyButton", 2f);
-            Assert.Equal("5,000", Text("GoldLabel"));
-            Assert.Equal("0", Text("CrystalsLabel"));
-            Assert.Equal(5000, PlayerPrefsX.GetInt("storeGold"));
-            Press(g, "PurchaseSlot4/Buttons/BuyButton");
-            Assert.Equal(Language.Get("NOT_ENOUGH_CRYSTALS"), Message(g));
-            Press(g, "StoreCategories/2");
-            Press(g, "PurchaseSlot4/Buttons/BuyButton");
-            Assert.Equal(Language.Get("NOT_ENOUGH_GOLD"), Message(g));
-            Assert.Empty(IABAndroid.Calls.Where(c => c.StartsWith("purchaseProduct")));
         }
     }
 

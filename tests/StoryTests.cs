@@ -63,6 +63,8 @@ public class StoryTests
                 if (m3.customers[i].ready)
                     game.host.Execute("deliver " + (i + 1));
             }
+            if (game.scene.helpOverlay.textDismiss.active)
+                game.host.Press("HelpDismiss");     // the tutorial's text covers the board till tapped away
             int[] special = m3.FindSpecialTile();
             if (m3.curState == Match3.Match3State.Stable && special[0] >= 0)
                 game.host.TapCell(special[0], special[1]);
