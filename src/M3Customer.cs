@@ -378,6 +378,12 @@ public class M3Customer : MonoBehaviour {
 	public void ResetCustomer() {
 		collectedTiles = 0;
 		patience = 0f;
+		Match3.ClearEffect(fullEffect.transform.parent.gameObject);
+		foreach(GameObject tile in m_pulledTiles) { Destroy(tile); }	// tiles still flying to a game left
+		m_pulledTiles.Clear();
+		if(null == selected) {
+			return;		// a customer who left as the story's clock ran out is not replaced
+		}
 		Vector3 position = transform.position;
 		position.z += customerZOffset;
 		float spriteWidth = 10.0f * selected.customer.transform.localScale.z;
@@ -392,9 +398,6 @@ public class M3Customer : MonoBehaviour {
 		selected.customer.freezeEffect.renderer.enabled = false;
 		m_bTriggerRefresh = false;
 		selected = null;
-		Match3.ClearEffect(fullEffect.transform.parent.gameObject);
-		foreach(GameObject tile in m_pulledTiles) { Destroy(tile); }	// tiles still flying to a game left
-		m_pulledTiles.Clear();
 	}
 
 	private void Update() {

@@ -1158,6 +1158,7 @@ public class MainMenuManager : MonoBehaviour
     {
         AnimateMainButtons(false);
         goQuestRoot.GetComponent<QuestManager>().Show(false);
+        ResetNextRetryButtons();
         GotoGameLevel(false, bStoryMode);
     }
 

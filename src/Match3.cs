@@ -516,6 +516,8 @@ public class Match3 : MonoBehaviour, MouseLikeObject
 
     public void ContinueGame(bool bStoryMode)
     {
+        if (bStoryMode)
+            StoryLevelItem.SetNextLevel(prefHelper.currentStoryLevel);     // the level saved, not the one the map shows since
         if (false == GridExists())
         {
             Setup(bStoryMode);

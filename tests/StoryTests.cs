@@ -376,6 +376,49 @@ public class StoryTests
         }
     }
 
+    [Fact]
+    public void ALevelWhoseClockEndsBeforeAGoneCustomerIsReplacedEndsAndTheNextLevelPlays()
+    {
+        using (Game game = new Game())
+        {
+            // a level left with 6 s on the clock and a board with no move: while it is locked no new
+            // customer comes, and the first customer is about to leave
+            TileData.TileType[] potions = { TileData.TileType.BottleBlue, TileData.TileType.BottleGreen, TileData.TileType.BottlePurple,
+                                            TileData.TileType.BottleRed, TileData.TileType.BottleWhite, TileData.TileType.BottleYellow };
+            PrefHelper p = game.scene.prefHelper;
+            p.saveExists = p.saveStoryModeActive = true;
+            p.saveStoryTimerMax = 60f;
+            p.saveStoryTimerCur = 6f;
+            p.saveBoardTiles = Enumerable.Range(0, 36).Select(i => (int)potions[(i % 6 + 2 * (i / 6)) % 6]).ToArray();
+            p.saveBoardMarks = new bool[36];
+            p.saveCustTypes = new[] { 1, 3, 5 };
+            p.saveCustCollectedTiles = new int[3];
+            p.saveCustTilesToCollect = new[] { 6, 6, 6 };
+            p.saveCustPatience = new[] { 0.01f, 0.15f, 0.15f };
+            p.saveCustServed = new bool[3];
+            p.WritePrefs();
+            game.Start();
+            game.host.Execute("press ContinueButton");
+            Match3 m3 = game.scene.match3;
+            game.host.Wait(4f);
+            Assert.Equal(Match3.Match3State.Locked, m3.curState);
+            Assert.Null(m3.customers[0].selected);
+            Assert.False(m3.storyModeEndGame);
+            for (int i = 0; i < 300 && !GameOverShown(game); i++)
+                game.host.Wait(0.1f);
+            Assert.True(GameOverShown(game));
+            Assert.Null(m3.customers[0].selected);
+
+            // the level after it (here the same again) starts with three customers
+            game.host.Wait(8f);
+            game.host.Execute("press ReplayLevelButton");
+            game.host.Wait(1f);
+            Assert.Equal("Lvl 1", m3.levelDisplay.GetComponent<UILabel>().text);
+            Assert.All(m3.customers, c => Assert.NotNull(c.selected));
+            game.host.Execute("key escape");
+        }
+    }
+
     /// What Continue must bring back: the board with its marks, the customers, the counters.
     class Snapshot
     {
@@ -459,13 +502,15 @@ public class StoryTests
     }
 
     [Fact]
-    public void AStoryLevelLeftWithoutAPetGoesOnWithItsClockAndCustomersAfterARestart()
+    public void AStoryLevelLeftWithoutAPetGoesOnWithItsClockAndCustomersAfterARestartAndALookAtTheMap()
     {
         using (Game game = new Game())
         {
-            // a player who took the dragon off in the store
+            // a player on level 2 who took the dragon off in the store
             PlayerPrefsX.SetInt("storeActivePet", -1);
-            game.Start();
+            int[] stars = new int[48];
+            stars[0] = 1;
+            ReachedStoryLevel(game, 1, stars);
             OpenStoryMap(game);
             game.host.Execute("press NewGameBigButton");
             game.host.Wait(1f);
@@ -480,27 +525,38 @@ public class StoryTests
             Assert.True(game.scene.menu.goContinueButton.active);
             Assert.True(PlayerPrefsX.GetBool("saveStoryModeActive"));
 
+            // after a restart the player looks at level 1 on the map, goes back and continues
             game.Start();
             m3 = game.scene.match3;
+            OpenStoryMap(game);
+            game.host.Execute("press Level1");
+            game.host.Execute("press BackButton");
             game.host.Execute("press ContinueButton");
             Assert.True(m3.storyMode);
             Assert.Null(m3.currPet);
-            Assert.Equal("Lvl 1", m3.levelDisplay.GetComponent<UILabel>().text);
+            Assert.Equal("Lvl 2", m3.levelDisplay.GetComponent<UILabel>().text);
             Assert.InRange(game.scene.timerBar.TimeLeft, timeLeft - 0.1f, timeLeft);
             Assert.True(game.scene.timerBar.activeTimer);
             Assert.Equal(served, M3Customer.customersServedLastGame);
-            Assert.Equal(game.scene.map.levels[0].OneStar.Gold.ToString(), game.scene.starRequirementsInGame.goldLevels[0].text);
+            Assert.Equal(game.scene.map.levels[1].OneStar.Gold.ToString(), game.scene.starRequirementsInGame.goldLevels[0].text);
             left.AssertRestored(m3);
 
             // the level goes on to its end, counting the customers served before
             game.host.Wait(1f);
             Assert.True(game.scene.timerBar.TimeLeft < timeLeft - 0.5f);
             PlayToGameOver(game);
-            Assert.Equal("Level 1", game.scene.menu.gameOverLevelNum.text);
+            Assert.Equal("Level 2", game.scene.menu.gameOverLevelNum.text);
             Assert.True(M3Customer.customersServedLastGame > served);
             Assert.False(PlayerPrefsX.GetBool("saveExists"));
             Assert.True(MapScreen.lastGameStars > 0);
-            Assert.Equal(1, PlayerPrefsX.GetInt("saveStoryLevel"));
+            Assert.Equal(2, PlayerPrefsX.GetInt("saveStoryLevel"));
+            Assert.Equal(new[] { 1, MapScreen.lastGameStars }, PlayerPrefsX.GetIntArray("saveStoryStars").Take(2));
+
+            // Next and Replay as after any level: Next opens the map on level 3
+            Assert.True(MenuTests.Shows(game, "NextLevelButtonLabel", "Next") && MenuTests.Shows(game, "ReplayLevelButtonLabel", "Replay"));
+            game.host.Execute("press NextLevelButton");
+            Assert.Equal(2, StoryLevelItem.selectedLevel);
+            Assert.False(game.scene.menu.goGameOver.active);
         }
     }
 }
