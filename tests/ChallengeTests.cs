@@ -94,7 +94,7 @@ public class ChallengeTests
 	}
 
 	/// A board with no move: each row holds every potion once, a colour comes back every third row.
-	static int[] NoMoveBoard() => Enumerable.Range(0, 36).Select(i => (int)Potions[(i % 6 + 2 * (i / 6)) % 6]).ToArray();
+	internal static int[] NoMoveBoard() => Enumerable.Range(0, 36).Select(i => (int)Potions[(i % 6 + 2 * (i / 6)) % 6]).ToArray();
 
 	/// Swapping (2,2) down lines up 5 reds in row 3 and 3 in column 2 (a combo); the bottles that
 	/// fall then line up 4 purples in column 0 (a chain).
@@ -116,7 +116,7 @@ public class ChallengeTests
 	}
 
 	/// A second run continuing a game saved with this board, orders for blue, green, purple.
-	static void Continue(Game g, int[] board, float[] patience = null, Action<PrefHelper> more = null)
+	internal static void Continue(Game g, int[] board, float[] patience = null, Action<PrefHelper> more = null)
 	{
 		PrefHelper p = g.scene.prefHelper;
 		p.saveExists = true;

@@ -381,26 +381,15 @@ public class StoryTests
     {
         using (Game game = new Game())
         {
-            // a level left with 6 s on the clock and a board with no move: while it is locked no new
+            // a level left with 8 s on the clock and a board with no move: while it is locked no new
             // customer comes, and the first customer is about to leave
-            TileData.TileType[] potions = { TileData.TileType.BottleBlue, TileData.TileType.BottleGreen, TileData.TileType.BottlePurple,
-                                            TileData.TileType.BottleRed, TileData.TileType.BottleWhite, TileData.TileType.BottleYellow };
-            PrefHelper p = game.scene.prefHelper;
-            p.saveExists = p.saveStoryModeActive = true;
-            p.saveStoryTimerMax = 60f;
-            p.saveStoryTimerCur = 6f;
-            p.saveBoardTiles = Enumerable.Range(0, 36).Select(i => (int)potions[(i % 6 + 2 * (i / 6)) % 6]).ToArray();
-            p.saveBoardMarks = new bool[36];
-            p.saveCustTypes = new[] { 1, 3, 5 };
-            p.saveCustCollectedTiles = new int[3];
-            p.saveCustTilesToCollect = new[] { 6, 6, 6 };
-            p.saveCustPatience = new[] { 0.01f, 0.15f, 0.15f };
-            p.saveCustServed = new bool[3];
-            p.WritePrefs();
-            game.Start();
-            game.host.Execute("press ContinueButton");
+            ChallengeTests.Continue(game, ChallengeTests.NoMoveBoard(), new[] { 0.01f, 0.2f, 0.2f }, p =>
+            {
+                p.saveStoryModeActive = true;
+                p.saveStoryTimerMax = 60f;
+                p.saveStoryTimerCur = 8f;
+            });
             Match3 m3 = game.scene.match3;
-            game.host.Wait(4f);
             Assert.Equal(Match3.Match3State.Locked, m3.curState);
             Assert.Null(m3.customers[0].selected);
             Assert.False(m3.storyModeEndGame);
