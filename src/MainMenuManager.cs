@@ -1159,6 +1159,7 @@ public class MainMenuManager : MonoBehaviour
         AnimateMainButtons(false);
         goQuestRoot.GetComponent<QuestManager>().Show(false);
         ResetNextRetryButtons();
+        bStoryMode = PlayerPrefsX.GetBool("saveStoryModeActive");
         GotoGameLevel(false, bStoryMode);
     }
 

@@ -491,7 +491,7 @@ public class StoryTests
     }
 
     [Fact]
-    public void AStoryLevelLeftWithoutAPetGoesOnWithItsClockAndCustomersAfterARestartAndALookAtTheMap()
+    public void AStoryLevelLeftWithoutAPetGoesOnWithItsClockAndCustomersAfterARestartAndALookAtTheMapAndTheChallengeScreen()
     {
         using (Game game = new Game())
         {
@@ -514,11 +514,15 @@ public class StoryTests
             Assert.True(game.scene.menu.goContinueButton.active);
             Assert.True(PlayerPrefsX.GetBool("saveStoryModeActive"));
 
-            // after a restart the player looks at level 1 on the map, goes back and continues
+            // after a restart the player looks at level 1 on the map and at the challenge screen, goes back and continues
             game.Start();
             m3 = game.scene.match3;
             OpenStoryMap(game);
             game.host.Execute("press Level1");
+            game.host.Execute("press BackButton");
+            game.host.Execute("press NewGameButton");
+            game.host.Execute("press NoButton");
+            game.host.Execute("wait 1");
             game.host.Execute("press BackButton");
             game.host.Execute("press ContinueButton");
             Assert.True(m3.storyMode);
