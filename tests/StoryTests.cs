@@ -393,9 +393,7 @@ public class StoryTests
             Assert.Equal(Match3.Match3State.Locked, m3.curState);
             Assert.Null(m3.customers[0].selected);
             Assert.False(m3.storyModeEndGame);
-            for (int i = 0; i < 300 && !GameOverShown(game); i++)
-                game.host.Wait(0.1f);
-            Assert.True(GameOverShown(game));
+            MenuTests.Until(game, () => GameOverShown(game), 30f);
             Assert.Null(m3.customers[0].selected);
 
             // the level after it (here the same again) starts with three customers
