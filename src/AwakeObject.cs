@@ -10,7 +10,7 @@ public class AwakeObject : MonoBehaviour
 			if (Input.deviceOrientation == DeviceOrientation.Portrait
 			    || Input.deviceOrientation == DeviceOrientation.PortraitUpsideDown)
 			{
-#if !UNITY_IPHONE || !UNITY_ANDROID
+#if !UNITY_IPHONE && !UNITY_ANDROID
 				Screen.orientation = (ScreenOrientation)Input.deviceOrientation;
 #endif
 			}

@@ -109,7 +109,16 @@ public class GiftManager : MonoBehaviour
 		
 		if (download.text != null && download.text.Length > 1) 
 		{
-			string sData = DecryptString(download.text, secretKey);
+			string sData;
+			try
+			{
+				sData = DecryptString(download.text, secretKey);
+			}
+			catch (Exception)
+			{
+				OnGiftFailed ( requestCode, false );	// not a payload of the server's
+				yield break;
+			}
 			ExtractGiftInfo( sData, requestCode );
 		} 
 		else 
@@ -143,7 +152,7 @@ public class GiftManager : MonoBehaviour
 	public void DisplayInput(string defaultCode)
 	{
 		keyboard = TouchScreenKeyboard.Open(
-			inputCode,
+			defaultCode,
 			TouchScreenKeyboardType.ASCIICapable
 		);
 	}

@@ -227,7 +227,13 @@ public class HelpOverlayManager : MonoBehaviour
 			return;
 		}
 
+		bool onlyStandardTiles = match3.onlyStandardTiles;
+		ClearAllEvents();	// an earlier game's handlers go first, so that none is called twice
+		bHelpActive = true;
+		match3.onlyStandardTiles = onlyStandardTiles;
 		SetAllEvents();
+
+		this.gameObject.active = true;
 
 		this.gameObject.transform.localPosition = Vector3.zero;
 

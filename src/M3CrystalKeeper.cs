@@ -235,7 +235,7 @@ public class M3CrystalKeeper : MonoBehaviour
 	private void AwardBonus(object sender, System.EventArgs e)
 	{
 		AwardBonusArgs args = e as AwardBonusArgs;
-		if(args != null && args.gold != 0)
+		if(args != null && args.crystals != 0)
 		{
 			crystals += args.crystals;
 			trackedCrystals += args.crystals;

@@ -272,7 +272,7 @@ public class M3Customer : MonoBehaviour {
 		if(FillState.Filling == m_fillState || FillState.Full == m_fillState) {
 			AddPatienceArgs args = e as AddPatienceArgs;
 			if(null != args) {
-				int numHearts = 1 + (int)(patience * hearts.Length);
+				int numHearts = (int)(patience * hearts.Length);
 				numHearts += args.numHearts;
 				patience = (float)numHearts / (float)hearts.Length;
 				if(1.0f < patience)

@@ -165,7 +165,7 @@ public class M3QuestTracker : MonoBehaviour
     private void MatchMade(object sender, EventArgs e)
     {
         MatchMadeArgs args = (MatchMadeArgs)e;
-        if (args.size == 5)
+        if (args.size >= 5)
         {
             AwardAchievement(achievements.Match5);
 

@@ -1298,7 +1298,7 @@ public class MainMenuManager : MonoBehaviour
 
     bool CheckFullScreenAd()
     {
-        if (_numGameAdFrequency > _numGamesSinceAd)
+        if (_numGameAdFrequency > ++_numGamesSinceAd)
             return false;
         if (_numMinuteAdFrequency > 0)
         {
@@ -1306,7 +1306,7 @@ public class MainMenuManager : MonoBehaviour
                 return false;
         }
 
-        _numGamesSinceAd++;
+        _numGamesSinceAd = 0;
         AdNetworkManager.SaveLastTimeSince("FullScreenAd");
 
         if (AdNetworkManager.CanShowVideoAd())

@@ -1058,7 +1058,7 @@ public class Match3 : MonoBehaviour, MouseLikeObject
             {
                 if (!tileType.limited || 0 < tileType.limit)
                 {
-                    if (target <= tileType.GetWeight(m_bStoryMode))
+                    if (target < tileType.GetWeight(m_bStoryMode))
                     {
                         return tileType;
                     }
@@ -1975,9 +1975,9 @@ public class Match3 : MonoBehaviour, MouseLikeObject
         float yAccel = avgAccel(m_yAccelBuffer);
 
         //Update buffers, ignores z acceleration
-        float zAccel = 0f;
-        float nonZero = 0f;
-        UpdateAccleration(zAccel, nonZero, null);
+        UpdateAccleration(null, null, null);
+        float zAccel = avgAccel(m_xAccelBuffer);
+        float nonZero = avgAccel(m_yAccelBuffer);
 
         //Update velocities
         m_xShakeVel -= (zAccel - xAccel);
@@ -2304,7 +2304,7 @@ public class Match3 : MonoBehaviour, MouseLikeObject
                 if (null != gameObject)
                 {
                     Vector3 gridPosition = new Vector3(0f, -0.25f + offset + row * -0.05f, 0);
-                    Vector3 gridPosition2 = gameObject.transform.position + gridPosition;
+                    Vector3 gridPosition2 = gameObject.transform.localPosition + gridPosition;
                     gameObject.transform.localPosition = gridPosition2;
                 }
             }

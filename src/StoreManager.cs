@@ -846,7 +846,7 @@ public class StoreManager : MonoBehaviour
         {
             if (itemName.Equals(item.itemName, System.StringComparison.OrdinalIgnoreCase))
             {
-                PurchaseItem(item,true,0);
+                PurchaseItem(item,true,amount);
                 return true;
             }
         }
@@ -1429,9 +1429,9 @@ public class StoreManager : MonoBehaviour
                 {
                     PurchaseItem(item4,false,0);
 
-                    slotHelper.AssignCanActivate();
+                    slotHelper.AssignActive( true, GetItemActiveStatus( item4 ) );
                     slotHelper.AssignCanPurchase(null,false);
-                    if( GetNumActivePotions() < 6 || (int)item4.tileType > 8 )
+                    if( !GetItemActiveStatus( item4 ) && ( GetNumActivePotions() < 6 || (int)item4.tileType > 8 ) )
                     {
                         ItemActivated( nItemIndex );
                     }

@@ -3,18 +3,18 @@ using System.Collections;
 using System.Globalization;
 public class UpdateCurrency : MonoBehaviour {
 	private int currVal;
-	public void SetImmediate(int newVal) {
-		currVal = newVal;
+	public void SetImmediate(float newVal) {
+		currVal = Mathf.RoundToInt(newVal);
 		UILabel label = GetComponent<UILabel>();
 		if (label){
-			label.text = newVal.ToString("N0" , CultureInfo.InvariantCulture );
+			label.text = currVal.ToString("N0" , CultureInfo.InvariantCulture );
 		}
 	}
 	
 	public void SetCountTo(int newVal , float duration) {
 		iTweenHT.Clear();
-		iTweenHT.Add("from", currVal);
-		iTweenHT.Add("to", newVal);
+		iTweenHT.Add("from", (float)currVal);
+		iTweenHT.Add("to", (float)newVal);
 		iTweenHT.Add("time", duration);
 		iTweenHT.Add("easetype", iTween.EaseType.easeOutCubic);
 		iTweenHT.Add("onUpdate","SetImmediate");

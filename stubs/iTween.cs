@@ -41,9 +41,9 @@ public class iTween : MonoBehaviour
         return table;
     }
 
-    // Keys (case-insensitive): from, to (int or float), time (default 1), delay, easetype
+    // Keys (case-insensitive): from, to (numbers), time (default 1), delay, easetype
     // (default linear), onupdate, onupdatetarget, oncomplete, oncompletetarget, oncompleteparams.
-    // An int tween sends ints, a float tween floats. A new tween replaces one still running
+    // The values sent are floats. A new tween replaces one still running
     // on the object that sends to the same receiver and method.
     public static void ValueTo(GameObject target, Hashtable args)
     {
@@ -127,11 +127,6 @@ public class iTween : MonoBehaviour
 
     object Value(float e)
     {
-        if (mFrom is int && mTo is int)
-        {
-            int from = (int)mFrom;
-            return (int)Math.Round(from + ((int)mTo - from) * (double)e);
-        }
         float f = Convert.ToSingle(mFrom);
         return f + (Convert.ToSingle(mTo) - f) * e;
     }

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 using static Xunit.Assert;
@@ -397,13 +398,15 @@ public class ChallengeTests
 
 		// candy: a heart of patience for every customer; a heart: one for the meter
 		Tap(g, T.Candy);
-		Equal((2f, 1f), (s.customers[0].patience * 4 - (int)(patience * 4), s.customers[1].patience));
+		Equal((1f, 1f), (s.customers[0].patience * 4 - (int)(patience * 4), s.customers[1].patience));
 		Tap(g, T.Heart);
 		Equal(1, s.heartMeter.numHearts);
 
-		int gold = s.goldKeeper.gold;
+		int gold = s.goldKeeper.gold, crystals = s.crystalKeeper.crystals;
 		Tap(g, T.GoldBagSmall);
 		InRange(s.goldKeeper.gold - gold, 20, 50);
+		AwardBonusArgs.GiveBonus(s.match3, 0, 0, 2, null);   // a bonus in crystals alone
+		Equal(crystals + 2, s.crystalKeeper.crystals);
 		Tap(g, T.LightningBolt);
 		Equal(1.25f, s.match3.animSpeedModifier);
 
@@ -698,6 +701,9 @@ public class ChallengeTests
 			Same(templates[(int)Board(g)[i]], m3.GetGridSpace(i / 6, i % 6).TileType);
 		Equal(0, g.scene.scoreKeeper.score);
 		All(g.scene.customers, c => Equal(0, c.collectedTiles));
+		// the help overlay listens once, not once a game
+		Delegate matchMade = (Delegate)typeof(Match3).GetField("MatchMade", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+		Single(matchMade.GetInvocationList(), d => d.Target == g.scene.helpOverlay);
 		using (var seen = new Events())
 		{
 			True(Swap(g, (line, colour) => line >= 3));

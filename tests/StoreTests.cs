@@ -224,7 +224,9 @@ public class StoreTests
     {
         using (Game g = new Game())
         {
-            Wallet(g, 20000, 10);
+            Wallet(g, 20000, 35);
+            g.scene.prefHelper.storeActiveTiles[(int)T.BottleYellow] = false;
+            g.scene.prefHelper.storeActiveTiles[(int)T.BottleBlack] = true;    // in use before it is bought
             OpenStore(g);
             Press(g, "PurchaseSlot1/Buttons/BuyButton");   // Heart, in use once bought
             Assert.True(Shown("PurchaseSlot1/ActiveBoxChecked"));
@@ -242,11 +244,15 @@ public class StoreTests
             Assert.True(Shown("PurchaseSlot7/ActiveBoxChecked"));
             Press(g, "PurchaseSlot10/Buttons/BuyButton");  // a gold bottle is not one of the six
             Assert.True(Shown("PurchaseSlot10/ActiveBoxChecked"));
+            Press(g, "PurchaseSlot9/Buttons/BuyButton");   // Black, bought while in use, stays in use
+            Assert.True(Shown("PurchaseSlot9/ActiveBoxChecked"));
+            Assert.False(Shown("PurchaseSlot9/ActiveBox"));
 
             Press(g, "CloseStoreButton");
             NewChallenge(g);
             T[] ordered = g.scene.match3.activeCustomers.Select(t => t.type).ToArray();
             Assert.Contains(T.BottleBrown, ordered);
+            Assert.Contains(T.BottleBlack, ordered);
             Assert.DoesNotContain(T.BottleBlue, ordered);
             Assert.Equal(6, ordered.Length);
             Assert.True(g.scene.tileTemplates[(int)T.GoldBottleRed].canGenerate);
