@@ -215,6 +215,9 @@ public class HelpOverlayManager : MonoBehaviour
 	//----------------------------------------------------------	
 	void OnGameStarted(System.Object sender, System.EventArgs arg)  
 	{  
+		bool onlyStandardTiles = match3.onlyStandardTiles;
+		ClearAllEvents();	// an earlier game's handlers go first, so that none is called twice
+		match3.onlyStandardTiles = onlyStandardTiles;
 		bHelpActive = PlayerPrefsX.GetBool("helpEnabled", true);
 		
 		DeactivateAllOverlays();
@@ -227,10 +230,6 @@ public class HelpOverlayManager : MonoBehaviour
 			return;
 		}
 
-		bool onlyStandardTiles = match3.onlyStandardTiles;
-		ClearAllEvents();	// an earlier game's handlers go first, so that none is called twice
-		bHelpActive = true;
-		match3.onlyStandardTiles = onlyStandardTiles;
 		SetAllEvents();
 
 		this.gameObject.active = true;
