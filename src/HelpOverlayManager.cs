@@ -207,6 +207,7 @@ public class HelpOverlayManager : MonoBehaviour
 			return;
 		}
 
+		this.gameObject.active = true;
 	}  
 
 	//----------------------------------------------------------
