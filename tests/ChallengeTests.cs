@@ -1,4 +1,4 @@
-// Challenge mode (jobs 3-10, 24). A board set just so is a saved game continued in a second run.
+// Challenge mode and its analytics. A board set just so is a saved game continued in a second run.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -171,7 +171,7 @@ public class ChallengeTests
 	static int Counter(string label) => int.Parse(GameObject.Find(label).GetComponent<UILabel>().text, NumberStyles.Number, CultureInfo.InvariantCulture);
 	static bool Flurry(string call) => FlurryAgent.Calls.Any(c => c.StartsWith(call));
 
-	// ---- job 3: play ----
+	// ---- play ----
 
 	[Fact]
 	public void ChallengeBoardSwapsMatchesScoresAndRefills()
@@ -248,7 +248,7 @@ public class ChallengeTests
 		DoesNotContain("hint @1", Sounds);
 	}
 
-	// ---- job 4: customers ----
+	// ---- customers ----
 
 	/// Delivers an order: hearts by patience, pays score and gold or crystals.
 	static void Deliver(Game g, M3Customer customer)
@@ -341,7 +341,7 @@ public class ChallengeTests
 		True(g.scene.menu.goGameOver.active);
 	}
 
-	// ---- job 5: special tiles ----
+	// ---- special tiles ----
 
 	[Fact]
 	public void OwnedSpecialTilesDropAreTappedAndRunOut()
@@ -430,7 +430,7 @@ public class ChallengeTests
 		False(s.shop.IsFrozen);
 	}
 
-	// ---- job 6: the dragon ----
+	// ---- the dragon ----
 
 	[Fact]
 	public void DragonFillsWithMatchesLevelsAndBurnsWhereDropped()
@@ -480,7 +480,7 @@ public class ChallengeTests
 		}
 	}
 
-	// ---- job 7: the heart meter ----
+	// ---- the heart meter ----
 
 	[Fact]
 	public void HeartMeterFillsAndDraggedUpGivesEveryCustomerPatience()
@@ -518,7 +518,7 @@ public class ChallengeTests
 		False(fly);
 	}
 
-	// ---- job 8: back tiles ----
+	// ---- back tiles ----
 
 	/// Continues the combo board with this back tile in use and every space marked but the combo's.
 	static void AllButTheComboMarked(Game g, Back type, float patience = 1f)
@@ -589,7 +589,7 @@ public class ChallengeTests
 		}
 	}
 
-	// ---- job 9: a locked board ----
+	// ---- a locked board ----
 
 	[Fact]
 	public void BoardWithNoMoveLocksAndStirOrShakeUnlocksAndRefillsIt()
@@ -619,7 +619,7 @@ public class ChallengeTests
 		}
 	}
 
-	// ---- job 10: game over ----
+	// ---- game over ----
 
 	[Fact]
 	public void GameOverCountsUpPaysWalletAndQuestAndTakesTheHighScoreName()
@@ -660,7 +660,7 @@ public class ChallengeTests
 		Equal(("Annie", N(score)), (g.scene.highScores.names[0].text, g.scene.highScores.scores[0].text));
 	}
 
-	// ---- job 24: analytics ----
+	// ---- analytics ----
 
 	[Fact]
 	public void GamesReportTheirStartLeaveAndEndToFlurry()

@@ -91,7 +91,7 @@ public class MenuTests
         g.host.Wait(1f);
     }
 
-    // ---- job 1: start and main menu ----
+    // ---- start and main menu ----
 
     [Fact]
     public void StartShowsLoadingThenPlayOrNewGameAndContinueWithMusicAtTheSavedVolume()
@@ -129,7 +129,7 @@ public class MenuTests
         }
     }
 
-    // ---- job 2: new game ----
+    // ---- new game ----
 
     [Fact]
     public void NewGameAsksStoryOrChallengeAndShowsTheChallengeRulesWithTheCurrentQuest()
@@ -176,7 +176,7 @@ public class MenuTests
         }
     }
 
-    // ---- job 17: quests ----
+    // ---- quests ----
 
     [Fact]
     public void AQuestDoneInAGameIsRewardedAtGameOverAndTheRewardIsKept()
@@ -308,7 +308,7 @@ public class MenuTests
         }
     }
 
-    // ---- job 18: achievements ----
+    // ---- achievements ----
 
     [Fact]
     public void AchievementsAreUnlockedOnOpenFeint()
@@ -344,7 +344,7 @@ public class MenuTests
         }
     }
 
-    // ---- job 19: high scores ----
+    // ---- high scores ----
 
     static void EnterHighScore(Game g, int score, string name)
     {
@@ -405,7 +405,7 @@ public class MenuTests
         }
     }
 
-    // ---- job 20: options ----
+    // ---- options ----
 
     [Fact]
     public void OptionsAreSavedAndApplied()
@@ -455,7 +455,7 @@ public class MenuTests
         }
     }
 
-    // ---- job 21: help ----
+    // ---- help ----
 
     [Fact]
     public void TheHelpPagesCycleWithTheirHeadingsPicturesAndText()
@@ -485,7 +485,7 @@ public class MenuTests
         }
     }
 
-    // ---- job 22: rating, more games ----
+    // ---- rating, more games ----
 
     [Fact]
     public void AfterThreeGamesTheGameAsksToBeRatedAndOpensTheRatingPage()

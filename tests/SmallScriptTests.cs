@@ -62,7 +62,7 @@ public class SmallScriptTests
         return any;
     }
 
-    // ---- job 21: the in-game tutorials ----
+    // ---- the in-game tutorials ----
 
     [Fact]
     public void InAGameWithHelpOnTheTutorialsShowAndAreDismissed()
@@ -124,7 +124,7 @@ public class SmallScriptTests
         }
     }
 
-    // ---- job 23: the promo key pad ----
+    // ---- the promo key pad ----
 
     [Fact]
     public void TheKeyPadAsksThePromoServerStaysLockedAndItsKeysReset()
@@ -163,7 +163,7 @@ public class SmallScriptTests
         }
     }
 
-    // ---- job 25: the small scripts ----
+    // ---- the small scripts ----
 
     [Fact]
     public void TheSplashScreenLoadsTheGameOnTheFirstTap()

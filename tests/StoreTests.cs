@@ -1,4 +1,4 @@
-// The store, purchases, Tapjoy and gift codes (jobs 13-16 of the plan), through the scene: the
+// The store, purchases, Tapjoy and gift codes, through the scene: the
 // store's buttons and slots pressed as a player presses them, the wallet and inventory read back
 // from the labels, the prefs and the next game.
 using System.Linq;
@@ -54,7 +54,7 @@ public class StoreTests
         g.scene.prefHelper.storeCrystals = crystals;
     }
 
-    // ---- job 13: the store ----
+    // ---- the store ----
 
     [Fact]
     public void AStarBoughtInTheStoreIsInTheNextGame()
@@ -336,7 +336,7 @@ public class StoreTests
         }
     }
 
-    // ---- job 14: purchases ----
+    // ---- purchases ----
 
     [Fact]
     public void BuyingGoldForMoneyAsksGoogleBillingAndOnlyAPaidPurchaseAddsIt()
@@ -367,7 +367,7 @@ public class StoreTests
         }
     }
 
-    // ---- job 15: Tapjoy ----
+    // ---- Tapjoy ----
 
     [Fact]
     public void TapPointsBecomeCrystalsWhenTheStoreOpens()
@@ -432,7 +432,7 @@ public class StoreTests
         }
     }
 
-    // ---- job 16: gift codes ----
+    // ---- gift codes ----
 
     static void Redeem(Game g, string code)
     {

@@ -1,5 +1,5 @@
 // Story mode (the map, a level played to its end, stars, awards, the win screen) and saving a game
-// to continue it after a restart: jobs 11 and 12, played through the scene's buttons and board.
+// to continue it after a restart, played through the scene's buttons and board.
 using System;
 using System.Linq;
 using UnityEngine;
