@@ -791,7 +791,7 @@ public class Match3 : MonoBehaviour, MouseLikeObject
             GridSpace gridSpace = m_grid[row, col];
             if (null != gridSpace.Tile)
             {
-                if (TileDestroyedArgs.DestroyType.Activated == destroyType || default(TileDestroyedArgs.DestroyType) == destroyType)
+                if (TileDestroyedArgs.DestroyType.Activated == destroyType || TileDestroyedArgs.DestroyType.Matched == destroyType)
                 {
                     TileData tileType = gridSpace.TileType;
                     if (tileType.limited)
@@ -1341,7 +1341,7 @@ public class Match3 : MonoBehaviour, MouseLikeObject
 
     private bool MoveMadeMatch(M3Move move)
     {
-        if (move == null || default(M3Move.MoveType) == move.moveType || move.moveType == M3Move.MoveType.Select)
+        if (move == null || M3Move.MoveType.None == move.moveType || move.moveType == M3Move.MoveType.Select)
         {
             return false;
         }
@@ -1503,7 +1503,7 @@ public class Match3 : MonoBehaviour, MouseLikeObject
         DetermineMove(move, dragStart, dragEnd);
 
         //No output
-        if (default(M3Move.MoveType) == move.moveType)
+        if (M3Move.MoveType.None == move.moveType)
         {
             ClearSelection();
             return;
@@ -1744,7 +1744,7 @@ public class Match3 : MonoBehaviour, MouseLikeObject
 
     private bool SwitchTiles(M3Move move)
     {
-        if (default(M3Move.MoveType) == move.moveType || move.moveType == M3Move.MoveType.Select)
+        if (M3Move.MoveType.None == move.moveType || move.moveType == M3Move.MoveType.Select)
         {
             return false;
         }
