@@ -898,9 +898,9 @@ public class Match3 : MonoBehaviour, MouseLikeObject
                 boardLimits[(int)tileType.type] = Mathf.Max(tileType.limit, 0);
             }
             // make sure to not lose the non-recylable ones
-            boardLimits[36] = prefHelper.storePurchasedTiles[36];
-            boardLimits[35] = prefHelper.storePurchasedTiles[35];
-            boardLimits[34] = prefHelper.storePurchasedTiles[34];
+            boardLimits[(int)TileData.TileType.BottleFarmer] = prefHelper.storePurchasedTiles[(int)TileData.TileType.BottleFarmer];
+            boardLimits[(int)TileData.TileType.BottleSquire] = prefHelper.storePurchasedTiles[(int)TileData.TileType.BottleSquire];
+            boardLimits[(int)TileData.TileType.BottleBigfoot] = prefHelper.storePurchasedTiles[(int)TileData.TileType.BottleBigfoot];
             prefHelper.storePurchasedTiles = boardLimits;
         }
         prefHelper.saveExists = !gameOver;

@@ -80,7 +80,7 @@ public class TileData : MonoBehaviour
 
     public bool IsBasicTile()                   // Only the plain bottles count as basic tiles
     {
-        return ((int)type <= 8);
+        return (type <= TileType.BottleYellow);
     }
 
     public void CacheLimit()
