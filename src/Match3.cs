@@ -299,11 +299,11 @@ public class Match3 : MonoBehaviour, MouseLikeObject
         m_rowHeight = (m_top - m_bottom) / rows;
 
         m_origins = new Vector3[cols];
-        for (int r = 0; r < cols; r++)
+        for (int c = 0; c < cols; c++)
         {
-            m_origins[r].x = m_left + (r * (m_right - m_left) / cols) + (0.5f * m_colWidth);
-            m_origins[r].y = m_top + (0.5f * m_rowHeight);
-            m_origins[r].z = transform.position.z;
+            m_origins[c].x = m_left + (c * (m_right - m_left) / cols) + (0.5f * m_colWidth);
+            m_origins[c].y = m_top + (0.5f * m_rowHeight);
+            m_origins[c].z = transform.position.z;
         }
 
 
@@ -1976,12 +1976,12 @@ public class Match3 : MonoBehaviour, MouseLikeObject
 
         //Update buffers, ignores z acceleration
         UpdateAccleration(null, null, null);
-        float zAccel = avgAccel(m_xAccelBuffer);
-        float nonZero = avgAccel(m_yAccelBuffer);
+        float newXAccel = avgAccel(m_xAccelBuffer);
+        float newYAccel = avgAccel(m_yAccelBuffer);
 
         //Update velocities
-        m_xShakeVel -= (zAccel - xAccel);
-        m_yShakeVel += (nonZero - yAccel);
+        m_xShakeVel -= (newXAccel - xAccel);
+        m_yShakeVel += (newYAccel - yAccel);
         float velDamp = Mathf.Pow(0.1f, Time.deltaTime);
         m_xShakeVel *= velDamp;
         m_yShakeVel *= velDamp;
@@ -1994,10 +1994,10 @@ public class Match3 : MonoBehaviour, MouseLikeObject
 
         foreach (GridSpace gridSpace in m_grid)
         {
-            GameObject gameObject = gridSpace.Tile;
-            if (null != gameObject)
+            GameObject tile = gridSpace.Tile;
+            if (null != tile)
             {
-                Vector3 pos = gameObject.transform.position;
+                Vector3 pos = tile.transform.position;
 
                 //Jitter: A little randomness to keep things interestingp
                 pos.x += UnityEngine.Random.Range(0.05f, 0.1f) * gameWidth * Time.deltaTime * m_xShakeVel;
@@ -2027,7 +2027,7 @@ public class Match3 : MonoBehaviour, MouseLikeObject
                 {
                     pos.y = tMaxY;
                 }
-                gameObject.transform.position = pos;
+                tile.transform.position = pos;
             }
         }
 
@@ -2147,10 +2147,10 @@ public class Match3 : MonoBehaviour, MouseLikeObject
 
         foreach (GridSpace gridSpace in m_grid)
         {
-            GameObject gameObject = gridSpace.Tile;
-            if (null != gameObject)
+            GameObject tile = gridSpace.Tile;
+            if (null != tile)
             {
-                Vector3 pos = gameObject.transform.position;
+                Vector3 pos = tile.transform.position;
                 Vector3 diff = new Vector3(pos.x, pos.y, 0f);
 
                 diff.x -= stirPoint.x;
@@ -2187,7 +2187,7 @@ public class Match3 : MonoBehaviour, MouseLikeObject
                 pos = pos + (stirVel * (scaler * alignment));
                 pos = pos + (dir * (kShakeThreshold * scaler * (1f - alignment)));
 
-                gameObject.transform.position = pos;
+                tile.transform.position = pos;
             }
         }
 
@@ -2300,12 +2300,12 @@ public class Match3 : MonoBehaviour, MouseLikeObject
             for (int row = rows - 1; row >= 0; row--)
             {
                 GridSpace gridSpace = m_grid[row, col];
-                GameObject gameObject = gridSpace.Tile;
-                if (null != gameObject)
+                GameObject tile = gridSpace.Tile;
+                if (null != tile)
                 {
                     Vector3 gridPosition = new Vector3(0f, -0.25f + offset + row * -0.05f, 0);
-                    Vector3 gridPosition2 = gameObject.transform.localPosition + gridPosition;
-                    gameObject.transform.localPosition = gridPosition2;
+                    Vector3 gridPosition2 = tile.transform.localPosition + gridPosition;
+                    tile.transform.localPosition = gridPosition2;
                 }
             }
         }
@@ -2340,7 +2340,7 @@ public class Match3 : MonoBehaviour, MouseLikeObject
         return false;
     }
 
-    private void OnStoryModeTimerExpired(object obj, EventArgs args)
+    private void OnStoryModeTimerExpired(object sender, EventArgs args)
     {
         TimerBar.TimerExpired -= OnStoryModeTimerExpired;
         m_bStoryModeEndGame = true;
