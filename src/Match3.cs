@@ -488,8 +488,7 @@ public class Match3 : MonoBehaviour, MouseLikeObject
             starDialogDropdown.Setup(this);
 
             //really hacky way to hide customers heart until customer finished
-            GameObject tmpGO = GameObject.Find("FX_heart_fill_customers");
-            tmpGO.SetActiveRecursively(false);
+            GameObject.Find("FX_heart_fill_customers").SetActiveRecursively(false);
             BeginStoryMode();
         }
         else
@@ -2303,9 +2302,8 @@ public class Match3 : MonoBehaviour, MouseLikeObject
                 GameObject tile = gridSpace.Tile;
                 if (null != tile)
                 {
-                    Vector3 gridPosition = new Vector3(0f, -0.25f + offset + row * -0.05f, 0);
-                    Vector3 gridPosition2 = tile.transform.localPosition + gridPosition;
-                    tile.transform.localPosition = gridPosition2;
+                    Vector3 fallStep = new Vector3(0f, -0.25f + offset + row * -0.05f, 0);
+                    tile.transform.localPosition += fallStep;
                 }
             }
         }
