@@ -248,9 +248,9 @@ public class MainMenuManager : MonoBehaviour
         musicSource.Play();
     }
 
-    public void HideAllSubMenus(bool bShow)
+    public void HideAllSubMenus(bool bHide)
     {
-        if (bShow)
+        if (bHide)
         {
             AnimateMainButtons(false);
             goQuestRoot.SetActiveRecursively(false);
