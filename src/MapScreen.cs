@@ -385,7 +385,7 @@ public class MapScreen : MonoBehaviour
 
 	void UpdateLevelItemsFromSavedPrefs()
 	{
-		int np  = 0;
+		int nLevel  = 0;
 
 		int nMax = GetMaxLevels();
 
@@ -402,17 +402,17 @@ public class MapScreen : MonoBehaviour
 			
 			foreach (StoryLevelItem item in page.levels)
 			{
-				if (np < nMax)
+				if (nLevel < nMax)
 				{			
-					item.bUnlocked = (prefs.saveStoryLevel >= np);
-					item.bComplete = (prefs.saveStoryLevel > np);
-					item.nStars = prefs.saveStoryStars[np];
-					item.nRealLevel = np;
+					item.bUnlocked = (prefs.saveStoryLevel >= nLevel);
+					item.bComplete = (prefs.saveStoryLevel > nLevel);
+					item.nStars = prefs.saveStoryStars[nLevel];
+					item.nRealLevel = nLevel;
 					
 					_nstars += item.nStars;
 					_maxstars += 3;
 				}
-				np++;
+				nLevel++;
 			}
 
 			page.nStars = _nstars;
