@@ -110,9 +110,7 @@ public class MapScreen : MonoBehaviour
 	
 	public static int GetSelectedStore()
 	{
-		int retVal = 0;
-		retVal = StoryLevelItem.selectedLevel / s_levelsPerStage;
-		return retVal;
+		return StoryLevelItem.selectedLevel / s_levelsPerStage;
 	}
 	
 	public static int GetMaxCompletedStoryLevel()
