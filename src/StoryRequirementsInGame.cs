@@ -70,7 +70,7 @@ public class StoryRequirementsInGame : MonoBehaviour {
 		int nGoldRequirement = 99999;
 		int nCrystalsRequirement = 99999;
 		int nCustomerRequirement = 99999;
-		string nAnimationToPlay = string.Empty;
+		string animationToPlay = string.Empty;
 		
 		switch (lastReportedStar)
 		{
@@ -78,19 +78,19 @@ public class StoryRequirementsInGame : MonoBehaviour {
 			nGoldRequirement = requirements.OneStar.Gold;
 			nCrystalsRequirement = requirements.OneStar.Crystals;
 			nCustomerRequirement = requirements.OneStar.Customers;
-			nAnimationToPlay = "requirements_ingame_1Star";
+			animationToPlay = "requirements_ingame_1Star";
 			break;
 		case 1:
 			nGoldRequirement = requirements.TwoStar.Gold;
 			nCrystalsRequirement = requirements.TwoStar.Crystals;
 			nCustomerRequirement = requirements.TwoStar.Customers;
-			nAnimationToPlay = "requirements_ingame_2Stars";
+			animationToPlay = "requirements_ingame_2Stars";
 			break;
 		case 2:
 			nGoldRequirement = requirements.ThreeStar.Gold;
 			nCrystalsRequirement = requirements.ThreeStar.Crystals;
 			nCustomerRequirement = requirements.ThreeStar.Customers;
-			nAnimationToPlay = "requirements_ingame_3Stars";
+			animationToPlay = "requirements_ingame_3Stars";
 			break;
 		}
 		
@@ -100,7 +100,7 @@ public class StoryRequirementsInGame : MonoBehaviour {
 		{
 			m3.PlaySound(soundTrumpets);
 			lastReportedStar++;
-			animation.Play(nAnimationToPlay);
+			animation.Play(animationToPlay);
 		}
 		
 	}
