@@ -67,10 +67,10 @@ public class HighScoreTable : MonoBehaviour
 		}
 	}
 
-	private void ShiftScoresDown(int nStop, int nTotal)
+	private void ShiftScoresDown(int nStop, int nLast)
 	{
 		// for i = Stop, i < Last, i++ shift Last down one
-		for (int i = nTotal; i > nStop; i--)
+		for (int i = nLast; i > nStop; i--)
 		{
 			highscoreScores[i] = highscoreScores[i-1];
 			highscoreNames[i] = highscoreNames[i-1];
