@@ -198,9 +198,9 @@ public class M3Customer : MonoBehaviour {
 		CompleteAllItems += new EventHandler(CompleteItem);
 		renderer.enabled = false;
 		collider.enabled = false;
-		foreach(GameObject temp in hearts) {
-			temp.renderer.enabled = false;
-			temp.collider.enabled = false;
+		foreach(GameObject heart in hearts) {
+			heart.renderer.enabled = false;
+			heart.collider.enabled = false;
 		}
 		if(null != selected) {
 			Debug.Log("Customer was not null for object " + gameObject.name);
@@ -213,8 +213,8 @@ public class M3Customer : MonoBehaviour {
 			m_fillState = FillState.Delivered;
 			m_animState = AnimState.None;
 			renderer.enabled = false;
-			foreach(GameObject temp in hearts) {
-				temp.renderer.enabled = false;
+			foreach(GameObject heart in hearts) {
+				heart.renderer.enabled = false;
 			}
 			selected.customer.renderer.enabled = false;
 		} else {
@@ -261,8 +261,8 @@ public class M3Customer : MonoBehaviour {
 	}
 
 	private void CompleteLevel(object sender, EventArgs e) {
-		M3Customer m3 = sender as M3Customer;
-		if (null != m3 && m3.match3 == match3 && false == match3.storyMode) {
+		M3Customer customer = sender as M3Customer;
+		if (null != customer && customer.match3 == match3 && false == match3.storyMode) {
 			selected = null;
 			SelectCustomer();
 		}
@@ -304,8 +304,8 @@ public class M3Customer : MonoBehaviour {
 				count++;
 			}
 			if(null != selected && selected.selected) {
-				foreach(TileData temp in match3.activeCustomers) {
-					selected = temp;
+				foreach(TileData activeCustomer in match3.activeCustomers) {
+					selected = activeCustomer;
 					if(false == selected.selected) {
 						break;
 					}
@@ -451,9 +451,9 @@ public class M3Customer : MonoBehaviour {
 
 	private bool PullTile(GameObject tile) {
 		Vector3 target = tile.transform.position - transform.position;
-		float distance2 = target.sqrMagnitude;
+		float sqrDistance = target.sqrMagnitude;
 		float amount = Time.deltaTime * tileMoveSpeed * match3.animSpeedModifier;
-		if(amount * amount > .9f * distance2) {
+		if(amount * amount > .9f * sqrDistance) {
 			if(FillState.Filling == m_fillState) {
 				if(null != tile.GetComponent<M3GoldBottle>()) {
 					collectedTiles = tilesToCollect;
@@ -465,7 +465,7 @@ public class M3Customer : MonoBehaviour {
 			Destroy(tile);
 			return true;
 		} else {
-			float distance = Mathf.Sqrt(distance2);
+			float distance = Mathf.Sqrt(sqrDistance);
 			float newDist = distance - amount;
 			target *= newDist / distance;
 			target.z = 0;
@@ -649,24 +649,24 @@ public class M3Customer : MonoBehaviour {
 
 			s_activeCustomers--;
 			if(0 == s_activeCustomers) {
-				int totalHearts = s_oneHeartCustomers + s_twoHeartCustomers + s_threeHeartCustomers + s_fourHeartCustomers;
-				if(0 == totalHearts && !match3.storyMode) {
+				int numServed = s_oneHeartCustomers + s_twoHeartCustomers + s_threeHeartCustomers + s_fourHeartCustomers;
+				if(0 == numServed && !match3.storyMode) {
 					match3.EndGame(true);
 				} else {
-					int maxService = 0;
+					int minHearts = 0;
 					if(0 == s_failedCustomers) {
 						if(0 == s_oneHeartCustomers) {
 							if(0 == s_twoHeartCustomers) {
 								if(0 == s_threeHeartCustomers) {
-									maxService = 4;
+									minHearts = 4;
 								} else {
-									maxService = 3;
+									minHearts = 3;
 								}
 							} else {
-								maxService = 2;
+								minHearts = 2;
 							}
 						} else {
-							maxService = 1;
+							minHearts = 1;
 						}
 					}
 					if(!match3.storyMode) {
@@ -677,7 +677,7 @@ public class M3Customer : MonoBehaviour {
 						s_fourHeartCustomers = 0;
 						s_levelsComplete++;
 						UpdateGlobals(match3);
-						OnWaveEnded(new WaveEndedArgs(totalHearts, maxService));
+						OnWaveEnded(new WaveEndedArgs(numServed, minHearts));
 					} else if(match3.storyModeEndGame && null == m_deliveredEffect ) {
 						if (gameOverCountdown < 0) {
 							gameOverCountdown = 60;
@@ -754,8 +754,8 @@ public class M3Customer : MonoBehaviour {
 	private void UpdateHearts() {
 		if(AnimState.None != m_animState || FillState.None == m_fillState || FillState.Delivered == m_fillState || FillState.Failed == m_fillState) {
 			renderer.enabled = false;
-			foreach(GameObject temp in hearts) {
-				temp.renderer.enabled = false;
+			foreach(GameObject heart in hearts) {
+				heart.renderer.enabled = false;
 			}
 			return;
 		}
