@@ -85,7 +85,7 @@ public abstract class M3Pet : MonoBehaviour, MouseLikeObject
 	public M3AudioClip useLevel10Sound;
 	
 	// Internal
-	private int m_maxFill = 10;
+	private int m_maxLevel = 10;
 	private int m_fill;
 	private int m_level;
 	private bool m_hasListeners = false;	// used to guard against null references
@@ -118,7 +118,7 @@ public abstract class M3Pet : MonoBehaviour, MouseLikeObject
 		{
             // If no change then dont bother updating
             // Also, if we are at max level, then dont update because its a waste of time
-            if (m_fill == value || m_maxFill == m_level)
+            if (m_fill == value || m_maxLevel == m_level)
                 return;
 
             int oldLevel = m_level;
@@ -132,9 +132,9 @@ public abstract class M3Pet : MonoBehaviour, MouseLikeObject
 			}
 			
 			// if we are at max level quit
-			if (m_maxFill <= m_level)
+			if (m_maxLevel <= m_level)
 			{
-				m_level = m_maxFill;
+				m_level = m_maxLevel;
 				m_fill = 0;
 			}
 
@@ -145,7 +145,7 @@ public abstract class M3Pet : MonoBehaviour, MouseLikeObject
                 // Only play sounds if we went up, and put out proper events
                 if (m_level > oldLevel)
                 {
-                    if (m_maxFill == m_level)
+                    if (m_maxLevel == m_level)
                     {
                         match3.PlaySound(fullSound);
                         OnFilled();
@@ -193,8 +193,8 @@ public abstract class M3Pet : MonoBehaviour, MouseLikeObject
 		levelDisplay.renderer.enabled = false;
 		
 		// turn off renderers on child objects
-		Renderer[] objs = gameObject.GetComponentsInChildren<Renderer>();
-		foreach (Renderer r in objs)
+		Renderer[] renderers = gameObject.GetComponentsInChildren<Renderer>();
+		foreach (Renderer r in renderers)
 			r.enabled = false;
 		
 		// turn off colliders on child objects
@@ -213,7 +213,7 @@ public abstract class M3Pet : MonoBehaviour, MouseLikeObject
 	
 	public void Setup()
 	{
-		m_maxFill = match3.storyMode ? 7 : 10;
+		m_maxLevel = match3.storyMode ? 7 : 10;
 		m_fill = 0;
 		m_level = 0;
 		
@@ -452,8 +452,8 @@ public abstract class M3Pet : MonoBehaviour, MouseLikeObject
             Match3.ClearEffect(full);
 
             // turn off renderers on child objects
-            Renderer[] objs = gameObject.GetComponentsInChildren<Renderer>();
-            foreach (Renderer r in objs)
+            Renderer[] renderers = gameObject.GetComponentsInChildren<Renderer>();
+            foreach (Renderer r in renderers)
                 r.enabled = false;
 
             // turn off colliders on child objects
@@ -462,8 +462,8 @@ public abstract class M3Pet : MonoBehaviour, MouseLikeObject
         else
         {
             // turn on renderers on child objects
-            Renderer[] objs = gameObject.GetComponentsInChildren<Renderer>();
-            foreach (Renderer r in objs)
+            Renderer[] renderers = gameObject.GetComponentsInChildren<Renderer>();
+            foreach (Renderer r in renderers)
                 r.enabled = true;
 
             // turn on colliders on child objects
@@ -508,7 +508,7 @@ public abstract class M3Pet : MonoBehaviour, MouseLikeObject
             levelDisplay.renderer.enabled = true;
 
             // Start effect if filled
-            if (m_maxFill == m_level)
+            if (m_maxLevel == m_level)
                 Match3.StartEffect(full);
             else
                 Match3.ClearEffect(full);
@@ -530,10 +530,10 @@ public abstract class M3Pet : MonoBehaviour, MouseLikeObject
         bottom.renderer.enabled = true;
 
         // Show the top only when we are full
-        top.renderer.enabled = (m_maxFill == m_level);
+        top.renderer.enabled = (m_maxLevel == m_level);
 
         // Special case raised when the level is totally full
-        if (m_maxFill - 1 <= m_level)
+        if (m_maxLevel - 1 <= m_level)
         {
             // Show the fill at the normal position
             fill.transform.position = m_fillBase;
@@ -541,13 +541,13 @@ public abstract class M3Pet : MonoBehaviour, MouseLikeObject
         else
         {
             // Find out the height of the fill available
-            float height = m_maxFill * fill.transform.localScale.z;
+            float height = m_maxLevel * fill.transform.localScale.z;
 
             // find out the percentage filled
-            float per = (m_level - 1 + (float)m_fill / (float)levelScore) / (float)(m_maxFill - 2);
+            float percentFilled = (m_level - 1 + (float)m_fill / (float)levelScore) / (float)(m_maxLevel - 2);
 
             // subtract fill percent from 1 to determine how much to lower the fill
-            float percentBelow = 1f - per;
+            float percentBelow = 1f - percentFilled;
 
             Vector3 pos = m_fillBase;
             pos.y -= percentBelow * height;
