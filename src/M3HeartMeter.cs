@@ -77,11 +77,11 @@ public class M3HeartMeter : MonoBehaviour, MouseLikeObject
 		Match3.GameContinued += OnGameContinued;
 	}
 	
-	private void OnGameStarted (System.Object obj, EventArgs args) {
+	private void OnGameStarted (System.Object sender, EventArgs args) {
 		Cleanup();
 	}
 	
-	private void OnGameContinued (System.Object obj, EventArgs args) {
+	private void OnGameContinued (System.Object sender, EventArgs args) {
 		heartFillEffect.SetActiveRecursively(false);
 	}
 	
@@ -118,9 +118,9 @@ public class M3HeartMeter : MonoBehaviour, MouseLikeObject
 	{
 		Ray r = mouseCamera.ScreenPointToRay(new Vector3(screenLocation.x, screenLocation.y));
 		
-		Vector3 np = r.origin + m_dragOffset;
-		np.z = m_basePosition.z;
-		transform.position = np;
+		Vector3 newPos = r.origin + m_dragOffset;
+		newPos.z = m_basePosition.z;
+		transform.position = newPos;
 	}
 	
 	public void MouseLikeUp(Vector2 screenLocation, Camera mouseCamera)
@@ -137,10 +137,10 @@ public class M3HeartMeter : MonoBehaviour, MouseLikeObject
 			{
 				OnUsedHeartPower();
 				match3.PlaySound(heartToCustomers);
-				GameObject o = (GameObject)UnityEngine.Object.Instantiate(heartFillEffect.gameObject);
-				o.SetActiveRecursively(true);	// the template is kept inactive
-				o.transform.position = heartFillEffect.transform.position;
-				((M3Suicide)o.GetComponent("M3Suicide")).enabled = true;
+				GameObject effect = (GameObject)UnityEngine.Object.Instantiate(heartFillEffect.gameObject);
+				effect.SetActiveRecursively(true);	// the template is kept inactive
+				effect.transform.position = heartFillEffect.transform.position;
+				((M3Suicide)effect.GetComponent("M3Suicide")).enabled = true;
 			}
 		}
 		
@@ -159,7 +159,7 @@ public class M3HeartMeter : MonoBehaviour, MouseLikeObject
 			}
 			else
 			{
-				numHearts += (int)((float)args.percent * (float)numberToFill);
+				numHearts += (int)(args.percent * (float)numberToFill);
 			}
 			
 			if (numHearts > numberToFill)
