@@ -311,8 +311,8 @@ public class M3Popups : MonoBehaviour
         M3Popups copy = (Instantiate(gameObject) as GameObject).GetComponent<M3Popups>();
         copy.transform.position = position;
         copy.renderer.material.mainTexture = tex;
-        int division = tex.width / tex.height;
-        switch (division)
+        int aspectRatio = tex.width / tex.height;
+        switch (aspectRatio)
         {
             case 1:
                 copy.renderer.material.mainTextureOffset = new Vector2(-1.5f, 0.0f);
