@@ -8,8 +8,7 @@ public class MoreGamesInfo : MonoBehaviour
 	// Use this for initialization
 	void Start()
 	{
-		int num = gamesInfo.Length;
-		for (int loop = 0; loop < num; loop++)
+		for (int loop = 0; loop < gamesInfo.Length; loop++)
 			gamesInfo[loop].BeginDownload(baseURL, loop+1);
 	}
 
