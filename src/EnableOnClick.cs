@@ -5,10 +5,10 @@ public class EnableOnClick: MonoBehaviour {
 	public bool Enable;
 	void OnClick()
 	{
-		var obj = target;
-		if (obj == null) {
-			obj = this.gameObject;
+		var go = target;
+		if (go == null) {
+			go = this.gameObject;
 		}
-		obj.SetActiveRecursively (Enable);
+		go.SetActiveRecursively (Enable);
 	}
 }

@@ -61,7 +61,7 @@ public class GameOptionsManager : MonoBehaviour
 		PrefHelper.PrefsLoaded -= OnPrefsLoaded;
 	}
 	
-	private void OnPrefsLoaded(object obj, EventArgs args)
+	private void OnPrefsLoaded(object sender, EventArgs args)
 	{
 		bHelp = PlayerPrefsX.GetBool("helpEnabled", true, false);
 		bHint = PlayerPrefsX.GetBool("hintsEnabled", true, false);

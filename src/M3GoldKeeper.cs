@@ -66,8 +66,8 @@ public class M3GoldKeeper : MonoBehaviour {
 	
 	public void ReportGoldEarned() {
 		Dictionary<string, string> flurryParams = new Dictionary<string, string>();
-		int i = trackedGold / 50 * 50;
-		flurryParams.Add("Gold Earned", i.ToString() + "-" + (i + 50).ToString());
+		int rangeStart = trackedGold / 50 * 50;
+		flurryParams.Add("Gold Earned", rangeStart.ToString() + "-" + (rangeStart + 50).ToString());
 		FlurryManager.ReportEvent("EOG Gold Earned", flurryParams);
 		trackedGold = 0;
 	}

@@ -104,10 +104,10 @@ public class M3QuestTracker : MonoBehaviour
 
         if (!_Globals.isNookBuild)
         {
-            var obj = GameObject.Find("TapjoyHelpers");
-            if (obj)
+            var goTapjoy = GameObject.Find("TapjoyHelpers");
+            if (goTapjoy)
             {
-                tapjoy = obj.GetComponent<TapjoyHelpers>();
+                tapjoy = goTapjoy.GetComponent<TapjoyHelpers>();
             }
         }
         else

@@ -57,7 +57,7 @@ public class RotatableGUITexture : MonoBehaviour {
 			UpdateSettings();		
 		}
 		
-		Matrix4x4 temp = GUI.matrix;	
+		Matrix4x4 matrixBackup = GUI.matrix;	
 		GUIUtility.RotateAroundPivot(angle, pivot);	
 		
 		GUI.depth = (int)(-100 * transform.position.z);
@@ -65,6 +65,6 @@ public class RotatableGUITexture : MonoBehaviour {
 		GUI.color = color;	
 		GUI.DrawTexture(rect, texture);
 		
-		GUI.matrix = temp;
+		GUI.matrix = matrixBackup;
 	}
 }
