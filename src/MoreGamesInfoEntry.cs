@@ -45,9 +45,9 @@ public class MoreGamesInfoEntry : MonoBehaviour
 			int nTrim = www.text.IndexOf('}');
 			if (www.text.StartsWith("{url:", true, null) && (0 < nTrim))
 			{
-				char[] cNum = new char[512];
-				www.text.CopyTo(5, cNum, 0, nTrim-5);
-				clickURL = new string(cNum);
+				char[] urlChars = new char[512];
+				www.text.CopyTo(5, urlChars, 0, nTrim-5);
+				clickURL = new string(urlChars);
 				webInfo.text = www.text.Remove(0, nTrim+1);
 			}
 			else
