@@ -1369,10 +1369,10 @@ public class StoreManager : MonoBehaviour
                 break;
                 
             case 3:
-                StoreInfo.PetItem item = storeInfo.petsCategory.items[nItemIndex];
-                if( CanPurchaseItem(item) )
+                StoreInfo.PetItem petItem = storeInfo.petsCategory.items[nItemIndex];
+                if( CanPurchaseItem(petItem) )
                 {
-                    PurchaseItem(item);                    
+                    PurchaseItem(petItem);                    
                     
                     slotHelper.AssignCanActivate();
                     slotHelper.AssignCanPurchase( null, false );
@@ -1382,20 +1382,20 @@ public class StoreManager : MonoBehaviour
                 {
                     // Redirect player to the proper store category to make the
                     // purchase based on what they own
-                    invalidSelection = ( item.costUnit == StoreInfo.CurrencyType.Gold ) ? 1 : 2 ;
+                    invalidSelection = ( petItem.costUnit == StoreInfo.CurrencyType.Gold ) ? 1 : 2 ;
                 }
                 break;
                 
             case 4:
-                StoreInfo.TileItem item2 = storeInfo.specialTilesCategory.items[nItemIndex];
-                if( CanPurchaseItem( item2 ) )
+                StoreInfo.TileItem tileItem = storeInfo.specialTilesCategory.items[nItemIndex];
+                if( CanPurchaseItem( tileItem ) )
                 {
-                    PurchaseItem(item2);
+                    PurchaseItem(tileItem);
                     
-                    slotHelper.AssignOwnCount( GetItemPurchased(item2) );
+                    slotHelper.AssignOwnCount( GetItemPurchased(tileItem) );
                     slotHelper.RemoveNewTag();
                     
-                    if( GetItemActiveStatus( item2 ) == false )
+                    if( GetItemActiveStatus( tileItem ) == false )
                     {
                         slotHelper.AssignCanActivate();
                         ItemActivated(nItemIndex);
@@ -1403,15 +1403,15 @@ public class StoreManager : MonoBehaviour
                 }
                 else
                 {
-                    invalidSelection = ( item2.costUnit == StoreInfo.CurrencyType.Gold ) ? 1 : 2 ;
+                    invalidSelection = ( tileItem.costUnit == StoreInfo.CurrencyType.Gold ) ? 1 : 2 ;
                 }
                 break;
                 
             case 5:
-                StoreInfo.BackgroundTileItem item3 = storeInfo.backgroundTilesCategory.items[nItemIndex];
-                if( CanPurchaseItem( item3 ) )
+                StoreInfo.BackgroundTileItem backgroundItem = storeInfo.backgroundTilesCategory.items[nItemIndex];
+                if( CanPurchaseItem( backgroundItem ) )
                 {
-                    PurchaseItem(item3);
+                    PurchaseItem(backgroundItem);
                     
                     slotHelper.AssignCanActivate();
                     slotHelper.AssignCanPurchase( null, false );
@@ -1419,26 +1419,26 @@ public class StoreManager : MonoBehaviour
                 }
                 else
                 {
-                    invalidSelection = ( item3.costUnit == StoreInfo.CurrencyType.Gold ) ? 1 : 2 ;
+                    invalidSelection = ( backgroundItem.costUnit == StoreInfo.CurrencyType.Gold ) ? 1 : 2 ;
                 }
                 break;
                 
             case 6:
-                StoreInfo.TileItem item4 = storeInfo.potionsCategory.items[nItemIndex];
-                if( CanPurchaseItem( item4 ) )
+                StoreInfo.TileItem potionItem = storeInfo.potionsCategory.items[nItemIndex];
+                if( CanPurchaseItem( potionItem ) )
                 {
-                    PurchaseItem(item4,false,0);
+                    PurchaseItem(potionItem,false,0);
 
-                    slotHelper.AssignActive( true, GetItemActiveStatus( item4 ) );
+                    slotHelper.AssignActive( true, GetItemActiveStatus( potionItem ) );
                     slotHelper.AssignCanPurchase(null,false);
-                    if( !GetItemActiveStatus( item4 ) && ( GetNumActivePotions() < 6 || (int)item4.tileType > 8 ) )
+                    if( !GetItemActiveStatus( potionItem ) && ( GetNumActivePotions() < 6 || (int)potionItem.tileType > 8 ) )
                     {
                         ItemActivated( nItemIndex );
                     }
                 }
                 else
                 {
-                    invalidSelection = ( item4.costUnit == StoreInfo.CurrencyType.Gold ) ? 1 : 2 ;
+                    invalidSelection = ( potionItem.costUnit == StoreInfo.CurrencyType.Gold ) ? 1 : 2 ;
                 }
                 break;
         }
@@ -1504,10 +1504,10 @@ public class StoreManager : MonoBehaviour
                 break;
 
             case 3: // Pets
-                StoreInfo.PetItem item3 = storeInfo.petsCategory.items[nItemIndex];
-                if( GetItemPurchased(item3) == false )
+                StoreInfo.PetItem petItem = storeInfo.petsCategory.items[nItemIndex];
+                if( GetItemPurchased(petItem) == false )
                     break;
-                wasActive = GetItemActiveStatus( item3 );
+                wasActive = GetItemActiveStatus( petItem );
 
                 // We only have one pet type available at a time, so de-select existing pet if there is one
                 if( activePet >= 0 )
@@ -1516,27 +1516,27 @@ public class StoreManager : MonoBehaviour
                 }
                 
                 // Toggle the selection
-                SetItemActiveStatus( item3, !wasActive );
+                SetItemActiveStatus( petItem, !wasActive );
                 
                 // Update the state
                 slotHelper.AssignActive(true,!wasActive);                   
                 break;
 
             case 4: // Items
-                StoreInfo.TileItem item4 = storeInfo.specialTilesCategory.items[nItemIndex];
-                if( GetItemPurchased(item4) == 0)
+                StoreInfo.TileItem tileItem = storeInfo.specialTilesCategory.items[nItemIndex];
+                if( GetItemPurchased(tileItem) == 0)
                     break;
 
-                wasActive = GetItemActiveStatus( item4 );
-                SetItemActiveStatus( item4, !wasActive );
+                wasActive = GetItemActiveStatus( tileItem );
+                SetItemActiveStatus( tileItem, !wasActive );
                 slotHelper.AssignActive(true,!wasActive);
                 break;
 
             case 5: // Tiles
-                StoreInfo.BackgroundTileItem item5 = storeInfo.backgroundTilesCategory.items[nItemIndex];
-                if( GetItemPurchased(item5) == false )
+                StoreInfo.BackgroundTileItem backgroundItem = storeInfo.backgroundTilesCategory.items[nItemIndex];
+                if( GetItemPurchased(backgroundItem) == false )
                     break;
-                wasActive = GetItemActiveStatus( item5 );
+                wasActive = GetItemActiveStatus( backgroundItem );
 
                 // We only have one background type available at a time, so de-select existing item if there is one
                 if( activeBackgroundTile >= 0 )
@@ -1544,27 +1544,27 @@ public class StoreManager : MonoBehaviour
                     ItemSlots[activeBackgroundTile].GetComponent<StoreSlotHelper>().AssignActive(true,false);
                 }
                 // Toggle the selection
-                SetItemActiveStatus( item5, !wasActive );
+                SetItemActiveStatus( backgroundItem, !wasActive );
                 
                 // Update the state
                 slotHelper.AssignActive(true,!wasActive);                   
                 break;
 
             case 6: // Potions
-                StoreInfo.TileItem item6 = storeInfo.potionsCategory.items[nItemIndex];
-                if( GetItemPurchased(item6) == 0)
+                StoreInfo.TileItem potionItem = storeInfo.potionsCategory.items[nItemIndex];
+                if( GetItemPurchased(potionItem) == 0)
                     break;
 
-                wasActive = GetItemActiveStatus( item6 );
+                wasActive = GetItemActiveStatus( potionItem );
 
 				//Only 6 basic potions may be active at once
-				if( GetNumActivePotions() >= 6 && !wasActive && (int)item6.tileType <= 8 )
+				if( GetNumActivePotions() >= 6 && !wasActive && (int)potionItem.tileType <= 8 )
 				{
 					messagePopup.Display("You can only have 6 potions active at one time",6f);
 					break;
 				}
 				
-                SetItemActiveStatus( item6, !wasActive );
+                SetItemActiveStatus( potionItem, !wasActive );
                 slotHelper.AssignActive(true,!wasActive);
                 break;
 
