@@ -93,10 +93,10 @@ public class StoreSlotHelper : MonoBehaviour
 
     void AssignSprite(UISprite sprite)
     {
-        UISprite predatorSprite = ItemSprite.GetComponent<UISprite>();
-        predatorSprite.atlas = sprite.atlas;
-        predatorSprite.spriteName = sprite.spriteName;
-        predatorSprite.MakePixelPerfect();
+        UISprite slotSprite = ItemSprite.GetComponent<UISprite>();
+        slotSprite.atlas = sprite.atlas;
+        slotSprite.spriteName = sprite.spriteName;
+        slotSprite.MakePixelPerfect();
     }
 
     public void AssignActive(bool showActive, bool isActive)
