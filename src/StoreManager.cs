@@ -58,7 +58,7 @@ public class StoreManager : MonoBehaviour
     private int activeBackgroundTile; // Indexed into ArenaManager.backgroundTileData
     private int activePet; // Indexed into M3Pet.PetType
     private bool bHasLoaded = false; // Used so we don't save prefs when invalid
-    private bool[] trackCategoryVisits = new bool[6]; // Gold,Crystals,Pets,Items,Gifts,Tiles
+    private bool[] trackCategoryVisits = new bool[numCategories]; // Gold,Crystals,Pets,Items,Gifts,Tiles
     private bool tapjoyStoreAward = false; // Performs regular call tapjoy action visited store and awarded tapjoy points.
     private bool storeVisitAwared = false; // Tapjoy action has already been sent when the user visits the store
 
