@@ -247,10 +247,10 @@ public class StoreManager : MonoBehaviour
         {
         
             //Count the startups and show a full page ad once every cycle of startups
-            int AdTimes = PlayerPrefs.GetInt("BannerStartupCycling", 0);
-            bool countTap = _Globals.isGoogleBuild && AdTimes >= 10;
-            PlayerPrefs.SetInt("BannerStartupCycling", (countTap ? 1 : AdTimes + 1));
-            if (countTap)
+            int startupCount = PlayerPrefs.GetInt("BannerStartupCycling", 0);
+            bool showFullPageAd = _Globals.isGoogleBuild && startupCount >= 10;
+            PlayerPrefs.SetInt("BannerStartupCycling", (showFullPageAd ? 1 : startupCount + 1));
+            if (showFullPageAd)
 			{
 				Invoke("DelayedAdDisplay", 1f);
 			}
