@@ -300,10 +300,10 @@ public class StoreManager : MonoBehaviour
         for (int i = 0; i < numCategories; i++)
         {
             // Hide the highlighting square
-            GameObject goBG = StoreCategorySlots[i].transform.FindChild("Highlight").gameObject;
-            if (goBG)
+            GameObject goHighlight = StoreCategorySlots[i].transform.FindChild("Highlight").gameObject;
+            if (goHighlight)
             {
-                goBG.SetActiveRecursively(false);
+                goHighlight.SetActiveRecursively(false);
             }
         }
 
@@ -926,8 +926,8 @@ public class StoreManager : MonoBehaviour
         currentCategory = nCategory;
         
         // Re-activate the highlight
-        GameObject goBG = StoreCategorySlots[currentCategory-1].transform.FindChild( "Highlight" ).gameObject;
-        goBG.SetActiveRecursively(true);
+        GameObject goHighlight = StoreCategorySlots[currentCategory-1].transform.FindChild( "Highlight" ).gameObject;
+        goHighlight.SetActiveRecursively(true);
 
         // If we are not in the gift category, cancel the dialog input so
         // that it can be reused again if the player revisits it
