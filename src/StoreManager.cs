@@ -1431,7 +1431,7 @@ public class StoreManager : MonoBehaviour
 
                     slotHelper.AssignActive( true, GetItemActiveStatus( potionItem ) );
                     slotHelper.AssignCanPurchase(null,false);
-                    if( !GetItemActiveStatus( potionItem ) && ( GetNumActivePotions() < 6 || (int)potionItem.tileType > 8 ) )
+                    if( !GetItemActiveStatus( potionItem ) && ( GetNumActivePotions() < 6 || potionItem.tileType > TileData.TileType.BottleYellow ) )
                     {
                         ItemActivated( nItemIndex );
                     }
@@ -1558,7 +1558,7 @@ public class StoreManager : MonoBehaviour
                 wasActive = GetItemActiveStatus( potionItem );
 
 				//Only 6 basic potions may be active at once
-				if( GetNumActivePotions() >= 6 && !wasActive && (int)potionItem.tileType <= 8 )
+				if( GetNumActivePotions() >= 6 && !wasActive && potionItem.tileType <= TileData.TileType.BottleYellow )
 				{
 					messagePopup.Display("You can only have 6 potions active at one time",6f);
 					break;
@@ -1972,7 +1972,7 @@ public class StoreManager : MonoBehaviour
 		for(int i = 0; i < storeInfo.potionsCategory.items.Length; i++)
 		{
 			int index = (int)storeInfo.potionsCategory.items[i].tileType;
-			if(activeTiles[index] && !((int)storeInfo.potionsCategory.items[i].tileType > 8))
+			if(activeTiles[index] && !(storeInfo.potionsCategory.items[i].tileType > TileData.TileType.BottleYellow))
 				activeCount++;
 		}
 		return activeCount;
