@@ -31,9 +31,9 @@ public class M3Shop : MonoBehaviour
     public int pointScale { get { return m_triplePoints ? 3 : (m_doublePoints ? 2 : 1); } }
     public int goldScale { get { return m_triplePoints ? 3 : (m_doublePoints ? 2 : 1); } }
 
-    private void OnGameSetup(object obj, EventArgs args)
+    private void OnGameSetup(object sender, EventArgs args)
     {
-        Match3 sender_match3 = (Match3)obj;
+        Match3 sender_match3 = (Match3)sender;
         foreach (GameObject altbg in altBackgrounds) { altbg.active = false; }
         if (false == sender_match3.storyMode) { return; }
         int i = MapScreen.GetSelectedStore() - 1;

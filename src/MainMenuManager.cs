@@ -140,7 +140,7 @@ public class MainMenuManager : MonoBehaviour
 
     private static MainMenuManager _instance = null;
 
-    void MenuBeginOnPrefsLoaded (object obj, System.EventArgs args)
+    void MenuBeginOnPrefsLoaded (object sender, System.EventArgs args)
     {
         SetupMenu();
         AnimateMainButtons(true);

@@ -363,7 +363,7 @@ public class MapScreen : MonoBehaviour
 	}
 	
 	// Prototype for story mode save file for the Player..
-	void OnPrefsLoaded(object obj, EventArgs args)
+	void OnPrefsLoaded(object sender, EventArgs args)
 	{
 		if (prefs.saveStoryLevel >= levels.Length)
 		{

@@ -68,7 +68,7 @@ public class StoryPage : MonoBehaviour {
 		}
 	}
 	
-	void OnLevelSelected(object obj, EventArgs args)
+	void OnLevelSelected(object sender, EventArgs args)
 	{
 		foreach (StoryLevelItem level in levels)
 		{

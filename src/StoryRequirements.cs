@@ -18,7 +18,7 @@ public class StoryRequirements : MonoBehaviour {
 		StoryLevelItem.ItemSelected -= OnLevelSelected;
 	}
 	
-	void OnLevelSelected(object obj, EventArgs args)
+	void OnLevelSelected(object sender, EventArgs args)
 	{
 		MapScreen.LevelRequirements requirements = MapScreen.GetCurrentLevelRequirements();
 		
